@@ -150,7 +150,7 @@ namespace AvatarBanker
             //Start drawing.
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             
             spriteBatch.Draw(instructionImages[currentImageIndex], ScreenManager.ViewPortRect, Color.White);
 

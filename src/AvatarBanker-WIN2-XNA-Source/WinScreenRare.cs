@@ -631,7 +631,7 @@ namespace AvatarBanker
             }
             DrawAI(gameTime);
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             string text;
             if (tickerTape.IsRunning)
             {

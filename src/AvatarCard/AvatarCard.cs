@@ -67,21 +67,19 @@ namespace AvatarBanker
             cross = content.Load<Model>(@"Assets\3DModels\status\cross");
             status = cross;
             PresentationParameters pp = graphics.PresentationParameters;
-            RenderTarget = new RenderTarget2D(graphics, AVATARIMAGEWIDTH, AVATARIMAGEHEIGHT, 1,
-                SurfaceFormat.Color, pp.MultiSampleType, pp.MultiSampleQuality);
+            RenderTarget = new RenderTarget2D(graphics, AVATARIMAGEWIDTH, AVATARIMAGEHEIGHT, false,
+                SurfaceFormat.Color, DepthFormat.Depth24, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
         }
 
         public void Update(GameTime gameTime, GraphicsDevice graphics, bool ready, SpriteBatch spriteBatch, SpriteFont font)
         {
             BlendedAvatarAnimation.Update(gameTime.ElapsedGameTime, true);
-            graphics.RenderState.AlphaBlendEnable = true;
-            graphics.RenderState.SourceBlend = Blend.SourceAlpha;
-            graphics.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
-            graphics.SetRenderTarget(0, RenderTarget);
-            graphics.Clear(Color.TransparentBlack);
+            graphics.BlendState = BlendState.NonPremultiplied;
+            graphics.SetRenderTarget(RenderTarget);
+            graphics.Clear(Color.Transparent);
             
             AvatarRenderer.Draw(BlendedAvatarAnimation.BoneTransforms, BlendedAvatarAnimation.Expression);
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             string ready_string = GamerTag;
 
             if (ready)
@@ -125,9 +123,9 @@ namespace AvatarBanker
                 }
                 mesh.Draw();
             }
-            graphics.SetRenderTarget(0, null);
+            graphics.SetRenderTarget(null);
             
-            CurrentFrame = RenderTarget.GetTexture();
+            CurrentFrame = RenderTarget;
         }
     }
 
@@ -272,8 +270,8 @@ namespace AvatarBanker
 
 
             PresentationParameters pp = graphics.PresentationParameters;
-            RenderTarget = new RenderTarget2D(graphics, AVATARIMAGEWIDTH, AVATARIMAGEHEIGHT, 1,
-                SurfaceFormat.Color, pp.MultiSampleType, pp.MultiSampleQuality);
+            RenderTarget = new RenderTarget2D(graphics, AVATARIMAGEWIDTH, AVATARIMAGEHEIGHT, false,
+                SurfaceFormat.Color, DepthFormat.Depth24, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
         }
 
@@ -366,11 +364,9 @@ namespace AvatarBanker
                 }
                 #endregion
 
-                graphics.RenderState.AlphaBlendEnable = true;
-                graphics.RenderState.SourceBlend = Blend.SourceAlpha;
-                graphics.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
-                graphics.SetRenderTarget(0, RenderTarget);
-                graphics.Clear(Color.TransparentBlack);
+                graphics.BlendState = BlendState.NonPremultiplied;
+                graphics.SetRenderTarget(RenderTarget);
+                graphics.Clear(Color.Transparent);
 
                 #region Draw Card
 
@@ -406,8 +402,8 @@ namespace AvatarBanker
                         mesh.Draw();
                     }
                 }
-                graphics.SetRenderTarget(0, null);
-                CurrentFrame = RenderTarget.GetTexture();
+                graphics.SetRenderTarget(null);
+                CurrentFrame = RenderTarget;
                 #endregion
             }
         }

@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 using CustomAvatarAnimation;
 
 namespace AvatarBanker
@@ -105,8 +103,8 @@ namespace AvatarBanker
             PresentationParameters pp = graphics.PresentationParameters;
             this.
             RenderTarget = new RenderTarget2D(
-                graphics, AVATARIMAGEWIDTH, AVATARIMAGEHEIGHT, 1, SurfaceFormat.Color,
-                pp.MultiSampleType, pp.MultiSampleQuality);
+                graphics, AVATARIMAGEWIDTH, AVATARIMAGEHEIGHT, false, SurfaceFormat.Color,
+                DepthFormat.Depth24, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
         }
         #endregion
@@ -180,12 +178,10 @@ namespace AvatarBanker
                     // our from this point in time, all draw calls will be directed into our custom render target 
                     // and will take of it contents when the device is reset.
 
-                    graphics.RenderState.AlphaBlendEnable = true;
-                    graphics.RenderState.SourceBlend = Blend.SourceAlpha;
-                    graphics.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+                    graphics.BlendState = BlendState.NonPremultiplied;
 
-                    graphics.SetRenderTarget(0, RenderTarget);
-                    graphics.Clear(Color.TransparentBlack);
+                    graphics.SetRenderTarget(RenderTarget);
+                    graphics.Clear(Color.Transparent);
 
 
                     // Render the avatar.
@@ -216,8 +212,8 @@ namespace AvatarBanker
                         }
                     }
 
-                    graphics.SetRenderTarget(0, null);
-                    CurrentFrame = RenderTarget.GetTexture();
+                    graphics.SetRenderTarget(null);
+                    CurrentFrame = RenderTarget;
                 }
             }
             catch (Exception) { }

@@ -212,7 +212,7 @@ namespace AvatarBanker
             // Our buffers will be full of white stuff at the end of
             // this, so we actually don't have to clear the backbuffer
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             spriteBatch.Draw(ScreenManager.BlankTexture, fullscreen,
                             new Color(Color.White.R, Color.White.G, Color.White.B, fade));
@@ -229,7 +229,7 @@ namespace AvatarBanker
             
             ScreenManager.RunningDude.Draw(gameTime, false);
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
               tickertape.Draw(gameTime, ref spriteBatch);
             spriteBatch.End();
 

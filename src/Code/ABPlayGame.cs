@@ -1175,7 +1175,7 @@ namespace AvatarBanker
 
             if (ScreenManager.TheSkull.IsActive)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 if (showZombieFor > 0)
                 {
                     spriteBatch.Draw(ScreenManager.ZombieBg, ScreenManager.ViewPortRect, Color.White);
@@ -1315,7 +1315,7 @@ namespace AvatarBanker
 
                 DrawBanks();
 
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                 for (int i = 0; i < playerScores.Count; i++)
                 {
@@ -1374,7 +1374,7 @@ namespace AvatarBanker
             {
                 if (showZombieFor <= 0)
                 {
-                    spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                    spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                     string message = "You are in Limbo!";
                     spriteBatch.DrawString(

@@ -95,7 +95,7 @@ namespace AvatarBanker
                 color = Color.White;
             }
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             // Draw button bg
             spriteBatch.Draw(bgTex, currentPosition, null, Color.White, 0f, Vector2.Zero, 0.3f, SpriteEffects.None, 0f);
             // Draw text

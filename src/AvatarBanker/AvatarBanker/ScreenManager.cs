@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework.GamerServices;
 
 using CustomAvatarAnimation;
 
-using Color = Microsoft.Xna.Framework.Graphics.Color;
 
 namespace AvatarBanker
 {
@@ -334,7 +333,7 @@ namespace AvatarBanker
 
         protected override void LoadContent()
         {
-            GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+            GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
 
             content = Game.Content;
 
@@ -511,7 +510,7 @@ namespace AvatarBanker
 
             if (Guide.IsTrialMode && ((int)(TRIALTIME - ElapsedTrialTime)) >= 0)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                 string text = string.Format("Trial Left: {0}(s)", (int)(TRIALTIME - ElapsedTrialTime));
                 Vector2 pos = new Vector2(ViewPort.TitleSafeArea.X + ViewPort.TitleSafeArea.Width - font.MeasureString(text).X, ViewPort.TitleSafeArea.Y);
@@ -1004,7 +1003,7 @@ namespace AvatarBanker
         {
             Viewport viewport = GraphicsDevice.Viewport;
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             spriteBatch.Draw(blankTexture, new Rectangle(0, 0, viewport.Width, viewport.Height), new Color((byte)0, (byte)0, (byte)0, (byte)alpha));
                       

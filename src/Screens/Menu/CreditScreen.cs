@@ -155,7 +155,7 @@ namespace AvatarBanker
             // Animate alpha in
             byte fade = TransitionAlpha;
 
-            batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             batch.Draw(ScreenManager.NotesTex, new Rectangle(0, 0,
                 ScreenManager.ViewPort.Width, ScreenManager.ViewPort.Height),

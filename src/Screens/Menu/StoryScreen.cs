@@ -140,7 +140,7 @@ namespace AvatarBanker
             // Shade alpha
             byte fade = TransitionAlpha;
 
-            batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             batch.Draw(storyTex, ScreenManager.ViewPortRect, Color.White);
             batch.DrawString(ScreenManager.Incised16, stories[selectedStory], new Vector2(

@@ -120,7 +120,7 @@ namespace AvatarBanker
 
             byte fade = TransitionAlpha;
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             spriteBatch.Draw(introImages[currentImageIndex], ScreenManager.ViewPortRect, Color.White);
 

@@ -285,7 +285,7 @@ namespace AvatarBanker
             Rectangle titleSafeArea = new Rectangle(0, 0, viewport.Width, viewport.Height);
 
             byte fade = TransitionAlpha;
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             foreach (SignedInGamer gamer in Gamer.SignedInGamers)
             {

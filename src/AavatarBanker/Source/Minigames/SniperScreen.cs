@@ -444,9 +444,8 @@ namespace AvatarBanker
         private void Draw2D(GameTime gameTime)
         {
             spriteBatch.Begin(
-                    SpriteBlendMode.AlphaBlend,
                     SpriteSortMode.Deferred,
-                    SaveStateMode.SaveState);
+                    BlendState.NonPremultiplied);
 
             spriteBatch.Draw(background, ScreenManager.ViewPortRect, Color.White);
 
@@ -484,7 +483,7 @@ namespace AvatarBanker
                     //Background
                     Color colour = Color.Black;
 
-                    Color darkColour = new Color(colour.R, Color.Black.G, Color.Black.B, 200);
+                    Color darkColour = new Color(colour.R, Color.Black.G, Color.Black.B, (byte)200);
 
                     spriteBatch.Draw(ScreenManager.BlankTexture, ScreenManager.ViewPortRect, darkColour);
 
@@ -513,7 +512,7 @@ namespace AvatarBanker
 
                     Color colour2 = Color.Black;
 
-                    Color darkColour2 = new Color(colour2.R, Color.Black.G, Color.Black.B, 200);
+                    Color darkColour2 = new Color(colour2.R, Color.Black.G, Color.Black.B, (byte)200);
 
                     spriteBatch.Draw(ScreenManager.BlankTexture, ScreenManager.ViewPortRect, darkColour2);
 

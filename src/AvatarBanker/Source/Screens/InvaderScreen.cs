@@ -467,8 +467,8 @@ namespace AvatarBanker
 
         private void Draw2D(GameTime gameTime)
         {
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend,
-                SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred,
+                BlendState.NonPremultiplied);
 
             spriteBatch.Draw(background,
                 ScreenManager.ViewPortRect, 

@@ -241,7 +241,7 @@ namespace AvatarBanker
 
             byte fade = TransitionAlpha;
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             // draw the background
             spriteBatch.Draw(ScreenManager.BlankTexture, fullscreen, new Color(Color.White.R, Color.White.G, Color.White.B, fade));
@@ -257,7 +257,7 @@ namespace AvatarBanker
             ScreenManager.RunningDude.Draw(gameTime, false);
 
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
 
 
