@@ -137,11 +137,11 @@ namespace AvatarBanker
                         //Custom Animations
                         CustomAvatarAnimation.CustomAvatarAnimationData data =
                         content.Load<CustomAvatarAnimation.CustomAvatarAnimationData>("Assets\\avataranimations\\Walk");
-                        tempDude.CustomAnimations[(int)AnimationType.Walk] =
+                        tempDude.CustomAnimations[0] =
                             new CustomAvatarAnimation.CustomAvatarAnimationPlayer(data.Name, data.Length, data.Keyframes);
 
                         data = content.Load<CustomAvatarAnimation.CustomAvatarAnimationData>("Assets\\avataranimations\\Run");
-                        tempDude.CustomAnimations[(int)AnimationType.Run] =
+                        tempDude.CustomAnimations[1] =
                             new CustomAvatarAnimation.CustomAvatarAnimationPlayer(data.Name, data.Length, data.Keyframes);
 
                         for (int j = 0; j < tempDude.IdleAnimations.Length; j++)
@@ -194,11 +194,11 @@ namespace AvatarBanker
                     //Custom Animations
                     CustomAvatarAnimation.CustomAvatarAnimationData data =
                     content.Load<CustomAvatarAnimation.CustomAvatarAnimationData>("Assets\\avataranimations\\Walk");
-                    tempDude.CustomAnimations[(int)AnimationType.Walk] =
+                    tempDude.CustomAnimations[0] =
                         new CustomAvatarAnimation.CustomAvatarAnimationPlayer(data.Name, data.Length, data.Keyframes);
 
                     data = content.Load<CustomAvatarAnimation.CustomAvatarAnimationData>("Assets\\avataranimations\\Run");
-                    tempDude.CustomAnimations[(int)AnimationType.Run] =
+                    tempDude.CustomAnimations[1] =
                         new CustomAvatarAnimation.CustomAvatarAnimationPlayer(data.Name, data.Length, data.Keyframes);
 
                     for (int j = 0; j < tempDude.IdleAnimations.Length; j++)
@@ -369,7 +369,7 @@ namespace AvatarBanker
 
                     CheckCollisions(ref tempDude);
                     //Movement
-                    if (aiPlayers[i].CurrentAction == AIAction.None)
+                    if (aiPlayers[i].CurrentAction == AIActions.Idle)
                     {
                         if (ScreenManager.Coins.Count > 0)
                         {

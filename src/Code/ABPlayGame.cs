@@ -481,7 +481,7 @@ namespace AvatarBanker
 
                     if (gameTimeLeft <= 0)
                     {
-                        ScreenManager.AddScreen(new WinScreen(aiPlayers, gamerTags), null);
+                        ScreenManager.AddScreen(new WinScreenRare(aiPlayers, gamerTags), null);
                     }
 
                     foreach (CoinStats coin in ScreenManager.Coins)
@@ -1100,7 +1100,7 @@ namespace AvatarBanker
                                                     player2.TimeInBailOutZone = 0;
                                                     ScreenManager.SoundBank.PlayCue("bailout blocked");
                                                     player2.IsCrossShowing = true;
-                                                    player2.DisplayStatusTimer = Constants.CROSS_TICK_DISPLAY_TIMER;
+                                                    player2.DisplayStatusTimer = ScreenManager.DISPLAYSTATUSFOR;
                                                 }
                                             }
                                             signingr.Tag = player2;
@@ -1115,19 +1115,19 @@ namespace AvatarBanker
                                             aidude.CurrentAction = AIActions.Collect;
                                             ScreenManager.SoundBank.PlayCue("bailout blocked");
                                             aidude.IsCrossShowing = true;
-                                            aidude.DisplayStatusTimer = Constants.CROSS_TICK_DISPLAY_TIMER;
+                                            aidude.DisplayStatusTimer = ScreenManager.DISPLAYSTATUSFOR;
                                         }
                                     }
 
-                                    if (player1.JunkBonds >= Constants.MINBAILOUTDEBT)
+                                    if (player1.JunkBonds >= ScreenManager.MINJUNKBONDS)
                                     {
                                         player1.TimeInBailOutZone += (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-                                        if (player1.TimeInBailOutZone >= Constants.TIME_IN_BAIL_OUT_ZONE)
+                                        if (player1.TimeInBailOutZone >= ScreenManager.REQUIREDTIMEINBAILOUTZONE)
                                         {
                                             ScreenManager.SoundBank.PlayCue("bail out");
                                             player1.IsTickShowing = true;
-                                            player1.DisplayStatusTimer = Constants.CROSS_TICK_DISPLAY_TIMER;
+                                            player1.DisplayStatusTimer = ScreenManager.DISPLAYSTATUSFOR;
                                             player1.TimeInBailOutZone = 0;
                                             player1.JunkBonds = 0;
 

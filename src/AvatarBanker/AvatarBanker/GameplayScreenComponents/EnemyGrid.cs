@@ -13,14 +13,17 @@ namespace AvatarBanker
     public class EnemyGrid
     {
         public const float GAPBETWEENENEMIES = 5;
-        public const int NUMROWS = 5;
-        public const int NUMCOLS = 10;
+        public const float XSEPARATION = GAPBETWEENENEMIES;
+        public const float YSEPARATION = GAPBETWEENENEMIES;
+        public const int ROWS = 5;
+        public const int COLS = 10;
+        public const int TYPES_OF_BANKERS_POSSIBLE = 5;
         
 
         public static Vector2 StartPosition = Vector2.Zero;
         public bool MoveRight = true;
 
-        public EnemyParticipant[,] Participants = new EnemyParticipant[NUMROWS, NUMCOLS];
+        public EnemyParticipant[,] Participants = new EnemyParticipant[ROWS, COLS];
     }
 
 }
