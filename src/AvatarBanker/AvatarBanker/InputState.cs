@@ -60,8 +60,7 @@ namespace AvatarBanker
 
         public bool IsMenuSelect(PlayerIndex? controllingPlayer, out PlayerIndex playerIndex)
         {
-            return IsNewButtonPress(Buttons.A, controllingPlayer, out playerIndex) ||
-                   IsNewButtonPress(Buttons.Start, controllingPlayer, out playerIndex);
+            return IsNewButtonPress(Buttons.A, controllingPlayer, out playerIndex);
         }
 
         public bool IsMenuCancel(PlayerIndex? controllingPlayer, out PlayerIndex playerIndex)
