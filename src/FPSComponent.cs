@@ -25,7 +25,7 @@ namespace AvatarBanker
         protected override void LoadContent()
         {
             spriteBatch = new SpriteBatch(GraphicsDevice);
-            spriteFont = content.Load<SpriteFont>(@"Assets\Fonts\calibri15");
+            spriteFont = content.Load<SpriteFont>(@"Assets\fonts\calibri15");
         }
 
         protected override void UnloadContent()

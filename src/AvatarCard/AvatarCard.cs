@@ -250,7 +250,7 @@ namespace AvatarBanker
         public void Initialize(GraphicsDevice graphics, ContentManager content)
         {
             Rotation.Y += MathHelper.ToRadians(90);
-            bowlerModel = content.Load<Model>(@"Assets\3dModels\banks\bowler");
+            bowlerModel = content.Load<Model>(@"Assets\3DModels\banks\bowler");
 
             //Set position of model in 3D space
             AvatarRenderer.World = Matrix.CreateRotationY(Rotation.Y);

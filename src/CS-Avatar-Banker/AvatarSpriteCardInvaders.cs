@@ -88,7 +88,7 @@ namespace AvatarBanker
         public void Initialize(GraphicsDevice graphics, ContentManager content)
         {
             Rotation.Y += MathHelper.ToRadians(180);
-            bowlerModel = content.Load<Model>("Assets\\3dModels\\banks\\bowler");
+            bowlerModel = content.Load<Model>("Assets\\3DModels\\banks\\bowler");
 
             AvatarRenderer.World = Matrix.CreateRotationY(Rotation.Y);
             AvatarRenderer.Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f), graphics.Viewport.AspectRatio, 0.01f, 200.0f);

@@ -113,9 +113,9 @@ namespace AvatarBanker
 
             sniperScope = content.Load<Texture2D>("Assets\\mini\\sniperScope");
 
-            bowlerModel = content.Load<Model>("Assets\\3dModels\\banks\\bowler");
+            bowlerModel = content.Load<Model>("Assets\\3DModels\\banks\\bowler");
 
-            background = content.Load<Texture2D>("Assets\\backgrounds\\2DBackground");
+            background = content.Load<Texture2D>("Assets\\BackGrounds\\2DBackground");
 
             LoadAssets();
             if (MediaPlayer.Queue.ActiveSong != null

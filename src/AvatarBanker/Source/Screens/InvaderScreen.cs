@@ -113,9 +113,9 @@ namespace AvatarBanker
             bulletTex = content.Load<Texture2D>("Assets\\mini\\coin");
 
             bowlerModel =
-                content.Load<Model>("Assets\\3dModels\\banks\\bowler");
+                content.Load<Model>("Assets\\3DModels\\banks\\bowler");
 
-            background = content.Load<Texture2D>("Assets\\backgrounds\\2DBackground");
+            background = content.Load<Texture2D>("Assets\\BackGrounds\\2DBackground");
 
             //set up enemy grid
             Vector2 pos = EnemyGrid.StartPosition;
