@@ -443,7 +443,7 @@ namespace AvatarBanker
                 RunningDude.UpdateAvatarMovementFace(gameTime, new Vector2(1, 0f));
                 RunningDude.UseBowler = true;
                 RunningDude.BowlerHat.Model = BowlerHat;
-                RunningDude.CurrentType = AnimationType.Commiserate1;
+                RunningDude.CurrentType = AnimationType.Run;
             }
 
             input.Update();
