@@ -439,6 +439,8 @@ namespace AvatarBanker
                 RunningDude = new AvatarDude("Running Dude", Vector3.Zero, new AvatarDescription(Bankers.GetBanker()));
                 RunningDude.CustomAnimations[1] = new CustomAvatarAnimationPlayer(CustomAnimationData[1].Name, CustomAnimationData[1].Length, CustomAnimationData[1].Keyframes);
                 RunningDude.CustomAnimations[0] = new CustomAvatarAnimationPlayer(CustomAnimationData[0].Name, CustomAnimationData[0].Length, CustomAnimationData[0].Keyframes);
+                for (int i = 0; i < RunningDude.IdleAnimations.Length; i++)
+                    RunningDude.IdleAnimations[i] = new AvatarAnimation((AvatarAnimationPreset)i);
                 RunningDude.Scale = 1.0f;
                 RunningDude.UpdateAvatarMovementFace(gameTime, new Vector2(1, 0f));
                 RunningDude.UseBowler = true;
