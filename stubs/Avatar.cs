@@ -82,9 +82,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public AvatarDescription(byte[] data)
         {
-            if (data == null)
-                throw new ArgumentNullException("data");
-
             description = (byte[])data.Clone();
         }
 
@@ -165,9 +162,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public AvatarRenderer(AvatarDescription avatarDescription)
         {
-            if (avatarDescription == null)
-                throw new ArgumentNullException("avatarDescription");
-
             World = Matrix.Identity;
             View = Matrix.Identity;
             Projection = Matrix.Identity;
@@ -189,8 +183,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public void Draw(IList<Matrix> bones, AvatarExpression expression)
         {
-            if (bones == null)
-                throw new ArgumentNullException("bones");
         }
 
         #endregion
@@ -274,9 +266,6 @@ namespace Microsoft.Xna.Framework.GamerServices
             get { return currentPosition; }
             set
             {
-                if (value < TimeSpan.Zero || value > Length)
-                    throw new ArgumentOutOfRangeException("value");
-
                 currentPosition = value;
             }
         }
@@ -287,9 +276,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public AvatarAnimation(AvatarAnimationPreset animationPreset)
         {
-            if (!Enum.IsDefined(typeof(AvatarAnimationPreset), animationPreset))
-                throw new ArgumentOutOfRangeException("animationPreset");
-
             Length = TimeSpan.FromSeconds(2 + (int)animationPreset % 4);
         }
 

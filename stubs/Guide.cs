@@ -79,9 +79,6 @@ namespace Microsoft.Xna.Framework.GamerServices
             IEnumerable<string> buttons, int focusButton, MessageBoxIcon icon,
             AsyncCallback callback, object state)
         {
-            if (buttons == null)
-                throw new ArgumentNullException("buttons");
-
             MessageBoxResult result = new MessageBoxResult(state, focusButton);
 
             IsVisible = true;
@@ -105,9 +102,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         {
             MessageBoxResult messageBoxResult = result as MessageBoxResult;
 
-            if (messageBoxResult == null)
-                throw new ArgumentException("Not a result from BeginShowMessageBox.", "result");
-
             return messageBoxResult.ChosenButton;
         }
 
@@ -122,9 +116,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         public static void ShowComposeMessage(PlayerIndex player, string text,
             IEnumerable<Gamer> recipients)
         {
-            if (text == null)
-                throw new ArgumentNullException("text");
-
             List<string> to = new List<string>();
             if (recipients != null)
                 foreach (Gamer gamer in recipients)
