@@ -57,11 +57,14 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         /// <summary>
         /// TEST ONLY: signs everybody out without raising SignedOut, so that
-        /// each test starts with nobody signed in. The game never calls this.
+        /// each test starts with nobody signed in, and drops the SignedIn and
+        /// SignedOut handlers that screens of an earlier game left. The game
+        /// never calls this.
         /// </summary>
         public static void ClearSignedInGamers()
         {
             signedInGamers.Clear();
+            SignedInGamer.ClearHandlers();
         }
 
         #endregion
@@ -165,6 +168,12 @@ namespace Microsoft.Xna.Framework.GamerServices
             }
 
             return null;
+        }
+
+        internal static void ClearHandlers()
+        {
+            SignedIn = null;
+            SignedOut = null;
         }
 
         /// <summary>
