@@ -7,7 +7,8 @@ namespace AvatarBanker
     public enum AIActions
     {
         Idle = 0,
-        Collect,
+        /// <summary>An idle banker collects: AvatarDude starts Idle, and ABPlayGame's AI collects in Collect.</summary>
+        Collect = Idle,
         Dump,
         Dumping,
         BailOut,
