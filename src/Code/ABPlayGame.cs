@@ -697,7 +697,7 @@ namespace AvatarBanker
                     Vector3 direction = Vector3.Zero;
                     Vector3 destination = Vector3.Zero;
 
-                    if (startOfGamePauseElapsed > STARTOFGAMEPAUSE)
+                    if (startOfGamePauseElapsed >= STARTOFGAMEPAUSE)
                     {
                         CheckCollisions(ref aiDude, gameTime);
 
