@@ -829,6 +829,7 @@ namespace AvatarBanker
                                             ScreenManager.SoundBank.PlayCue("coins");
 
                                             aiPlayers[i].timeSinceLastDump = 0;
+                                            bankpos++;
                                             break;
                                         }
                                         bankpos++;
