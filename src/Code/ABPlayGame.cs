@@ -1973,6 +1973,7 @@ namespace AvatarBanker
                     {
                         ScreenManager.TheSniper.IsActive = true;
                         ScreenManager.TheSniper.IsVisible = false;
+                        ScreenManager.SniperUsedInTrial = true;
                     }
                 }
 
@@ -1983,6 +1984,7 @@ namespace AvatarBanker
                     {
                         ScreenManager.TheInvader.IsActive = true;
                         ScreenManager.TheInvader.IsVisible = false;
+                        ScreenManager.InvaderUsedInTrial = true;
                     }
                 }
             }
@@ -1994,6 +1996,7 @@ namespace AvatarBanker
                 {
                     ScreenManager.TheFart.IsActive = true;
                     ScreenManager.TheFart.IsVisible = false;
+                    ScreenManager.FartUsedInTrial = true;
                     ScreenManager.SoundBank.PlayCue("fart");
                     ScreenManager.SoundBank.PlayCue("fartfreeze");
                     fartCollector = player.GamerTag;
