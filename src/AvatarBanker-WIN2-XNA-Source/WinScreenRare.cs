@@ -147,10 +147,15 @@ namespace AvatarBanker
                 }
 
                 playerScores.Sort();
-                int currentPlace = 1;
-                int equalScore = 0;
+                int currentPlace = 0;
+                int equalScore = int.MinValue;
                 foreach (PlayerScore ps in playerScores)
                 {
+                    if (ps.Score != equalScore)
+                    {
+                        equalScore = ps.Score;
+                        currentPlace++;
+                    }
                     PlayerScore scoreline = new PlayerScore(ps.Player, ps.PlayerType, ps.Score);
                     switch (currentPlace)
                     {
@@ -170,12 +175,6 @@ namespace AvatarBanker
                     scoreline.CurrentPlace = currentPlace;
                     ps.CurrentPlace = currentPlace;
                     ScreenManager.PlayerScores.AddScore(scoreline);
-
-                    if (ps.Score != equalScore)
-                    {
-                        equalScore = ps.Score;
-                        currentPlace++;
-                    }
                 }
                 placingDone = true;
 
