@@ -455,6 +455,7 @@ namespace AvatarBanker.Tests
                 dude.Debt = 0;
                 dude.JunkBonds = 0;
             }
+            Frames(1);
             FramesUntilHeard(() => !((Cue)Field(game, "shortSwoosh")).IsPlaying);
             Cue swoosh = (Cue)Field(game, "shortSwoosh");
             Frames(1);
