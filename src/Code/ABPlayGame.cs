@@ -697,7 +697,7 @@ namespace AvatarBanker
                     Vector3 direction = Vector3.Zero;
                     Vector3 destination = Vector3.Zero;
 
-                    if (startOfGamePauseElapsed > STARTOFGAMEPAUSE)
+                    if (startOfGamePauseElapsed >= STARTOFGAMEPAUSE)
                     {
                         CheckCollisions(ref aiDude, gameTime);
 
@@ -829,6 +829,7 @@ namespace AvatarBanker
                                             ScreenManager.SoundBank.PlayCue("coins");
 
                                             aiPlayers[i].timeSinceLastDump = 0;
+                                            bankpos++;
                                             break;
                                         }
                                         bankpos++;
@@ -1972,6 +1973,7 @@ namespace AvatarBanker
                     {
                         ScreenManager.TheSniper.IsActive = true;
                         ScreenManager.TheSniper.IsVisible = false;
+                        ScreenManager.SniperUsedInTrial = true;
                     }
                 }
 
@@ -1982,6 +1984,7 @@ namespace AvatarBanker
                     {
                         ScreenManager.TheInvader.IsActive = true;
                         ScreenManager.TheInvader.IsVisible = false;
+                        ScreenManager.InvaderUsedInTrial = true;
                     }
                 }
             }
@@ -1993,6 +1996,7 @@ namespace AvatarBanker
                 {
                     ScreenManager.TheFart.IsActive = true;
                     ScreenManager.TheFart.IsVisible = false;
+                    ScreenManager.FartUsedInTrial = true;
                     ScreenManager.SoundBank.PlayCue("fart");
                     ScreenManager.SoundBank.PlayCue("fartfreeze");
                     fartCollector = player.GamerTag;
