@@ -56,12 +56,14 @@ namespace Microsoft.Xna.Framework.GamerServices
         #region Test Support
 
         /// <summary>
-        /// TEST ONLY: signs everybody out without raising SignedOut, so that
-        /// each test starts with nobody signed in. The game never calls this.
+        /// TEST ONLY: signs everybody out without raising SignedOut, and forgets
+        /// the SignedIn/SignedOut handlers of earlier tests' games, so that each
+        /// test starts with nobody signed in. The game never calls this.
         /// </summary>
         public static void ClearSignedInGamers()
         {
             signedInGamers.Clear();
+            SignedInGamer.ClearEventHandlers();
         }
 
         #endregion
@@ -182,6 +184,16 @@ namespace Microsoft.Xna.Framework.GamerServices
 
             if (SignedOut != null)
                 SignedOut(gamer, new SignedOutEventArgs(gamer));
+        }
+
+        /// <summary>
+        /// TEST ONLY: drops every SignedIn/SignedOut handler. Used by
+        /// Gamer.ClearSignedInGamers.
+        /// </summary>
+        internal static void ClearEventHandlers()
+        {
+            SignedIn = null;
+            SignedOut = null;
         }
 
         #endregion
