@@ -73,8 +73,7 @@ namespace AvatarBanker
         {
             PlayerIndex playerIndex;
 
-            return IsNewButtonPress(Buttons.Start, controllingPlayer, out playerIndex) ||
-                   IsNewButtonPress(Buttons.Back, controllingPlayer, out playerIndex);
+            return IsNewButtonPress(Buttons.Start, controllingPlayer, out playerIndex);
         }
 
         public bool IsStart(PlayerIndex? controllingPlayer, out PlayerIndex playerIndex)
