@@ -299,6 +299,7 @@ namespace AvatarBanker
                     if (EnemiesRemaining() == 0)
                     {
                         currentStage = Stage.Score;
+                        InvaderPlayers.Sort();
                         return;
                     }
                 }
