@@ -33,6 +33,9 @@ namespace AvatarBanker.Tests
 
         public void Dispose()
         {
+            // Mesa's llvmpipe can hang destroying a context while drawing is still queued:
+            // reading a pixel back waits for the drawing to finish.
+            Game.GraphicsDevice.GetBackBufferData(new Rectangle(0, 0, 1, 1), new Color[1], 0, 1);
             Game.Dispose();
             Gamer.ClearSignedInGamers();
             Guide.IsTrialMode = true;
