@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
@@ -207,8 +208,11 @@ namespace AvatarBanker.Tests
             Frames(1);
             Assert.All(ai, dude => Assert.True(Vector3.Distance(dude.Position, dude.Target) < away[ai.IndexOf(dude)]));
 
+            // The AI players are sent far off; player one steps onto a coin.
+            foreach (AvatarDude dude in ai)
+                dude.Position = new Vector3(100, 0, 100);
             int cash = player.Cash;
-            CoinStats coinAtFeet = ScreenManager.Coins[0];
+            CoinStats coinAtFeet = ScreenManager.Coins.First(c => ScreenManager.Coins.Count(o => o.Position == c.Position) == 1);
             player.Position = coinAtFeet.Position;
             Frames(1);
             Assert.Equal(cash + 100, player.Cash);
@@ -223,7 +227,8 @@ namespace AvatarBanker.Tests
             Frames(1);
             Assert.Equal(1, ScreenManager.PlayerScores.GetScore("Player1").FirstPlaces);
 
-            FramesUntil(() => Field<AnimatedModels>(podium, "tickerTape").IsRunning, 600, 0.1);
+            // The ticker tape waits for the drum roll cue, which plays in real time.
+            FramesUntil(() => { Thread.Sleep(10); return Field<AnimatedModels>(podium, "tickerTape").IsRunning; }, 600, 0.1);
             Press(podium, PlayerIndex.One, Buttons.A);
             FramesUntil(() => Top is MenuScreen && Top.ScreenState == ScreenState.Active, 600, 0.1);
         }
