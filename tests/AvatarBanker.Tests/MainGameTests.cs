@@ -559,7 +559,7 @@ namespace AvatarBanker.Tests
         #region Pause
 
         [Fact]
-        public void StartOrBackPausesAndTheMenuResumesOrQuits()
+        public void StartPausesAndTheMenuResumesOrQuits()
         {
             StartGame(1);
             PastCountdown();
@@ -572,7 +572,7 @@ namespace AvatarBanker.Tests
             Press(pause, PlayerIndex.One, Buttons.Y);
             FramesUntil(() => Top == game, 100, 0.1);
 
-            Press(game, PlayerIndex.One, Buttons.Back);
+            Press(game, PlayerIndex.One, Buttons.Start);
             pause = Assert.IsType<PauseMenuScreen>(Top);
             Press(pause, PlayerIndex.One, Buttons.DPadDown);
             Press(pause, PlayerIndex.One, Buttons.DPadUp);
