@@ -2194,12 +2194,12 @@ namespace AvatarBanker
 
         Vector3 GetRandomBank(int currentPlayer)
         {
-            int bankToDump = random.Next(3);
+            int bankToDump = random.Next(bankStartPositions.Length);
 
             Vector3 bankPosition = Vector3.Zero;
 
             while (bankToDump == currentPlayer)
-                bankToDump = random.Next(3);
+                bankToDump = random.Next(bankStartPositions.Length);
 
             return bankStartPositions[bankToDump];
         }
