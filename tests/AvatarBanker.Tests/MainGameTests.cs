@@ -20,7 +20,8 @@ namespace AvatarBanker.Tests
 
         // A spot in the street that no random coin, wad or token (all at whole
         // numbers) can touch, and one in the central bank's bail-out zone.
-        static readonly Vector3 ClearSpot = new Vector3(0.5f, 0f, 0.5f);
+        // Beyond where coins, wads and tokens drop (whole X -10..9, Z -5..13), so none lands on it.
+        static readonly Vector3 ClearSpot = new Vector3(-12.7f, 0f, 3.5f);
         static readonly Vector3 BailOutSpot = new Vector3(-5.5f, 0f, -8.5f);
 
         ABPlayGame game;
@@ -328,6 +329,7 @@ namespace AvatarBanker.Tests
             List<AvatarDude> bots = AI;
 
             // Collect: the banker goes for the nearest coin.
+            bots[0].Position = ClearSpot;
             CoinStats coin = new CoinStats { Position = bots[0].Position + new Vector3(1.5f, 0.48f, 0) };
             ScreenManager.Coins.Add(coin);
             FramesUntil(() => !ScreenManager.Coins.Contains(coin), 120);
