@@ -394,11 +394,6 @@ namespace AvatarBanker.Tests
             return (string)Field(Assert.IsType<MessageBoxScreen>(box), "message");
         }
 
-        static object Field(object owner, string name)
-        {
-            return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-        }
-
         static List<MenuItem> Items(MenuScreen screen)
         {
             return ((Menu)Field(screen, "menu")).MenuItems;

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -84,6 +85,12 @@ namespace AvatarBanker.Tests
             LoadingScreen.Load(ScreenManager, false, player, under.Concat(new GameScreen[] { screen }).ToArray());
             FramesUntil(() => screen.ScreenState == ScreenState.Active);
             return screen;
+        }
+
+        /// <summary>A private field of a game object, where nothing on screen shows the outcome.</summary>
+        protected static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
         /// <summary>An input state in which the player holds these buttons, all of them new.</summary>

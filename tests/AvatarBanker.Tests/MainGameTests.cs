@@ -26,11 +26,6 @@ namespace AvatarBanker.Tests
 
         ABPlayGame game;
 
-        static object Field(object owner, string name)
-        {
-            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
         List<AvatarDude> AI { get { return (List<AvatarDude>)Field(game, "aiPlayers"); } }
 
         float GameTimeLeft { get { return (float)Field(game, "gameTimeLeft"); } }

@@ -55,7 +55,7 @@ namespace AvatarBanker.Tests
 
         static T Field<T>(object owner, string name)
         {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+            return (T)Field(owner, name);
         }
 
         static string Stage(GameScreen screen)
