@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -356,18 +357,29 @@ namespace AvatarBanker.Tests
 
         #region Power-Ups
 
+        /// <summary>
+        /// Starts the next trial game (which makes its tokens anew) and checks that it offers only this token, then
+        /// shows the token where player one stands; returns player one.
+        /// </summary>
+        AvatarDude NextGameOffersOnly(Func<PowerUpObject> offered)
+        {
+            StartGame(1);
+            PastCountdown();
+            PowerUpObject token = offered();
+            AvatarDude me = Dude(PlayerIndex.One);
+            me.Position = ClearSpot;
+            PowerUpObject[] tokens = { ScreenManager.TheSkull, ScreenManager.TheSniper, ScreenManager.TheFart, ScreenManager.TheInvader };
+            Assert.Equal(tokens.Select(t => t == token), tokens.Select(t => t.ActiveThisRound));
+            token.TimeTillDisplay = 0;
+            token.Model.Position = ClearSpot;
+            return me;
+        }
+
         [Fact]
         public void PowerUpsInTrialModeEachAppearOnce()
         {
             // First game: the skull sends everyone to limbo for 15 s.
-            StartGame(1);
-            PastCountdown();
-            AvatarDude me = Dude(PlayerIndex.One);
-            me.Position = ClearSpot;
-            Assert.True(ScreenManager.TheSkull.ActiveThisRound);
-            Assert.False(ScreenManager.TheSniper.ActiveThisRound || ScreenManager.TheFart.ActiveThisRound || ScreenManager.TheInvader.ActiveThisRound);
-            ScreenManager.TheSkull.TimeTillDisplay = 0;
-            ScreenManager.TheSkull.Model.Position = ClearSpot;
+            AvatarDude me = NextGameOffersOnly(() => ScreenManager.TheSkull);
             Frames(1);
             Assert.True(ScreenManager.TheSkull.IsActive);
             Frames(31, 0.5);
@@ -375,14 +387,7 @@ namespace AvatarBanker.Tests
             Assert.True(ScreenManager.TheSkull.IsUsed);
 
             // Second game: the sniper token opens Banker Sniper for 30 s over the game.
-            StartGame(1);
-            PastCountdown();
-            me = Dude(PlayerIndex.One);
-            me.Position = ClearSpot;
-            Assert.True(ScreenManager.TheSniper.ActiveThisRound);
-            Assert.False(ScreenManager.TheSkull.ActiveThisRound || ScreenManager.TheFart.ActiveThisRound || ScreenManager.TheInvader.ActiveThisRound);
-            ScreenManager.TheSniper.TimeTillDisplay = 0;
-            ScreenManager.TheSniper.Model.Position = ClearSpot;
+            me = NextGameOffersOnly(() => ScreenManager.TheSniper);
             Frames(2);
             SniperScreen sniper = Assert.IsType<SniperScreen>(Top);
             Assert.Equal(30f, (float)Field(sniper, "gameLength"));
@@ -398,14 +403,7 @@ namespace AvatarBanker.Tests
             Assert.Equal(cash + 250, me.Cash);
 
             // Third game: the can freezes everyone but its collector for 8 s.
-            StartGame(1);
-            PastCountdown();
-            me = Dude(PlayerIndex.One);
-            me.Position = ClearSpot;
-            Assert.True(ScreenManager.TheFart.ActiveThisRound);
-            Assert.False(ScreenManager.TheSkull.ActiveThisRound || ScreenManager.TheSniper.ActiveThisRound || ScreenManager.TheInvader.ActiveThisRound);
-            ScreenManager.TheFart.TimeTillDisplay = 0;
-            ScreenManager.TheFart.Model.Position = ClearSpot;
+            me = NextGameOffersOnly(() => ScreenManager.TheFart);
             Frames(1);
             Assert.True(ScreenManager.TheFart.IsActive);
             Vector3[] frozen = AI.Select(a => a.Position).ToArray();
@@ -417,14 +415,7 @@ namespace AvatarBanker.Tests
             Assert.NotEqual(frozen, AI.Select(a => a.Position).ToArray());
 
             // Fourth game: the invader token opens Invaders for 30 s over the game.
-            StartGame(1);
-            PastCountdown();
-            me = Dude(PlayerIndex.One);
-            me.Position = ClearSpot;
-            Assert.True(ScreenManager.TheInvader.ActiveThisRound);
-            Assert.False(ScreenManager.TheSkull.ActiveThisRound || ScreenManager.TheSniper.ActiveThisRound || ScreenManager.TheFart.ActiveThisRound);
-            ScreenManager.TheInvader.TimeTillDisplay = 0;
-            ScreenManager.TheInvader.Model.Position = ClearSpot;
+            me = NextGameOffersOnly(() => ScreenManager.TheInvader);
             Frames(2);
             InvaderScreen invaders = Assert.IsType<InvaderScreen>(Top);
             Assert.Equal(30f, (float)Field(invaders, "gameLength"));
