@@ -136,14 +136,14 @@ namespace AvatarBanker
                     if (IsTakingPart(gamer.Gamertag))
                     {
                         AvatarDude dude = gamer.Tag as AvatarDude;
-                        playerScores.Add(new PlayerScore(dude.GamerTag, PlayerScore.PlayerTypes.Player, dude.Cash));
+                        playerScores.Add(new PlayerScore(dude.GamerTag, PlayerScore.PlayerTypes.Player, dude.Cash - dude.Debt - dude.JunkBonds));
                     }
                 }
 
                 for (int i = 0; i < aiPlayers.Count; i++)
                 {
                     AvatarDude dude = aiPlayers[i];
-                    playerScores.Add(new PlayerScore(aiPlayers[i].GamerTag, PlayerScore.PlayerTypes.AI, aiPlayers[i].Cash));
+                    playerScores.Add(new PlayerScore(aiPlayers[i].GamerTag, PlayerScore.PlayerTypes.AI, aiPlayers[i].Cash - aiPlayers[i].Debt - aiPlayers[i].JunkBonds));
                 }
 
                 playerScores.Sort();
@@ -624,7 +624,7 @@ namespace AvatarBanker
                     dude.Draw(gameTime, true);
                     if (fanfare.IsStopped)
                     {
-                        DrawScore(dude.Cash, GetScorePosition(dude));
+                        DrawScore(dude.Cash - dude.Debt - dude.JunkBonds, GetScorePosition(dude));
                     }
                 }
             }
@@ -814,7 +814,7 @@ namespace AvatarBanker
                 aidude.Draw(gameTime, false);
                 if (fanfare.IsStopped)
                 {
-                    DrawScore(aidude.Cash, GetScorePosition(aidude));
+                    DrawScore(aidude.Cash - aidude.Debt - aidude.JunkBonds, GetScorePosition(aidude));
                 }
             }
         }
@@ -826,7 +826,7 @@ namespace AvatarBanker
             norm.X *= dude.Scale / divvy;
             norm.Y *= dude.Scale / divvy;
             norm.Z *= dude.Scale / divvy;
-            norm.X -= (2 * dude.Cash.ToString().Length);
+            norm.X -= (2 * (dude.Cash - dude.Debt - dude.JunkBonds).ToString().Length);
             norm.Y += 5;
             return norm;
         }
@@ -907,7 +907,7 @@ namespace AvatarBanker
                 int[] numbers = new int[num.ToString().Length];
                 for (int i = 0; i < num.ToString().Length; i++)
                 {
-                    numbers[i] = int.Parse(num.ToString().Substring(i, 1));
+                    numbers[i] = num.ToString()[i] == '-' ? 10 : int.Parse(num.ToString().Substring(i, 1));
 
                     Matrix[] transforms =
                         new Matrix[ScreenManager.Numbers[numbers[i]].Bones.Count];

@@ -475,7 +475,7 @@ namespace AvatarBanker.Tests
         /// Runs one player's game to its last second, gives the player and the AI
         /// players these sums of cash (in an empty street) and waits for the podium.
         /// </summary>
-        WinScreenRare Podium(params int[] cash)
+        WinScreenRare Podium(int[] cash, int[] debt, int[] junkBonds)
         {
             StartGame(1);
             PastCountdown();
@@ -487,8 +487,8 @@ namespace AvatarBanker.Tests
             for (int i = 0; i < everyone.Length; i++)
             {
                 everyone[i].Cash = cash[i];
-                everyone[i].Debt = 0;
-                everyone[i].JunkBonds = 0;
+                everyone[i].Debt = debt[i];
+                everyone[i].JunkBonds = junkBonds[i];
             }
             FramesUntil(() => Top is WinScreenRare, 4, 0.5);
             Frames(1);
@@ -498,7 +498,8 @@ namespace AvatarBanker.Tests
         [Fact]
         public void AtZeroThePodiumPlacesThePlayersAndAReturnsToTheMenu()
         {
-            WinScreenRare podium = Podium(300, 500, 200, 100);
+            // Player one has the most cash, but debt and junk bonds leave a score of 300.
+            WinScreenRare podium = Podium(new[] { 900, 500, 200, 100 }, new[] { 400, 0, 0, 0 }, new[] { 200, 0, 0, 0 });
             AvatarDude me = Dude(PlayerIndex.One);
             List<AvatarDude> bots = AI;
 
@@ -533,7 +534,7 @@ namespace AvatarBanker.Tests
         [Fact]
         public void TiedPlayersShareAPlaceOnThePodium()
         {
-            Podium(500, 500, 100, 0);
+            Podium(new[] { 500, 500, 100, 0 }, new int[4], new int[4]);
 
             PlayerScores places = ScreenManager.PlayerScores;
             Assert.Equal(1, places.GetScore(Dude(PlayerIndex.One).GamerTag).FirstPlaces);
