@@ -17,12 +17,6 @@ namespace AvatarBanker
 
         #endregion
 
-        #region Properties
-
-        public ScreenManager ScreenManager { get { return screenManager; } }
-
-        #endregion
-
         #region Initialization
 
         public AvatarBankerGame()

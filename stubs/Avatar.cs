@@ -32,7 +32,7 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         #region Fields
 
-        const int DescriptionLength = 1021;
+        const int DESCRIPTIONLENGTH = 1021;
 
         static readonly Random random = new Random();
 
@@ -87,7 +87,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static AvatarDescription CreateRandom()
         {
-            byte[] data = new byte[DescriptionLength];
+            byte[] data = new byte[DESCRIPTIONLENGTH];
 
             lock (random)
                 random.NextBytes(data);

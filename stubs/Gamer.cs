@@ -86,7 +86,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             Color.SteelBlue, Color.IndianRed, Color.SeaGreen, Color.Goldenrod
         };
 
-        const int PictureSize = 64;
+        const int PICTURESIZE = 64;
 
         GamerProfile profile;
 
@@ -130,9 +130,9 @@ namespace Microsoft.Xna.Framework.GamerServices
             if (profile == null || profile.GamerPicture.IsDisposed)
             {
                 Texture2D picture = new Texture2D(GamerServicesComponent.GraphicsDevice,
-                                                  PictureSize, PictureSize);
+                                                  PICTURESIZE, PICTURESIZE);
 
-                Color[] pixels = new Color[PictureSize * PictureSize];
+                Color[] pixels = new Color[PICTURESIZE * PICTURESIZE];
                 for (int i = 0; i < pixels.Length; i++)
                     pixels[i] = pictureColors[(int)PlayerIndex];
 
@@ -174,23 +174,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         {
             SignedIn = null;
             SignedOut = null;
-        }
-
-        /// <summary>
-        /// TEST ONLY: signs out the gamer at playerIndex, if any, and raises
-        /// SignedOut. The game never calls this.
-        /// </summary>
-        public static void SignOut(PlayerIndex playerIndex)
-        {
-            SignedInGamer gamer = SignedInGamers[playerIndex];
-
-            if (gamer == null)
-                return;
-
-            SignedInGamers.Remove(gamer);
-
-            if (SignedOut != null)
-                SignedOut(gamer, new SignedOutEventArgs(gamer));
         }
 
         #endregion
@@ -248,12 +231,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         internal void Add(SignedInGamer gamer)
         {
             gamers[(int)gamer.PlayerIndex] = gamer;
-        }
-
-        internal void Remove(SignedInGamer gamer)
-        {
-            if (gamers[(int)gamer.PlayerIndex] == gamer)
-                gamers[(int)gamer.PlayerIndex] = null;
         }
 
         internal void Clear()

@@ -11,13 +11,21 @@ namespace CustomAvatarAnimation
     /// </summary>
     public class AvatarKeyFrame
     {
+        #region Fields
+
+        int bone;
+        TimeSpan time;
+        Matrix transform;
+
+        #endregion
+
         #region Properties
 
-        public int Bone { get; private set; }
+        public int Bone { get { return bone; } }
 
-        public TimeSpan Time { get; private set; }
+        public TimeSpan Time { get { return time; } }
 
-        public Matrix Transform { get; private set; }
+        public Matrix Transform { get { return transform; } }
 
         #endregion
 
@@ -25,9 +33,9 @@ namespace CustomAvatarAnimation
 
         public AvatarKeyFrame(int bone, TimeSpan time, Matrix transform)
         {
-            Bone = bone;
-            Time = time;
-            Transform = transform;
+            this.bone = bone;
+            this.time = time;
+            this.transform = transform;
         }
 
         #endregion
@@ -39,13 +47,21 @@ namespace CustomAvatarAnimation
     /// </summary>
     public class CustomAvatarAnimationData
     {
+        #region Fields
+
+        string name;
+        TimeSpan length;
+        List<AvatarKeyFrame> keyframes;
+
+        #endregion
+
         #region Properties
 
-        public string Name { get; internal set; }
+        public string Name { get { return name; } internal set { name = value; } }
 
-        public TimeSpan Length { get; internal set; }
+        public TimeSpan Length { get { return length; } internal set { length = value; } }
 
-        public List<AvatarKeyFrame> Keyframes { get; internal set; }
+        public List<AvatarKeyFrame> Keyframes { get { return keyframes; } internal set { keyframes = value; } }
 
         #endregion
 

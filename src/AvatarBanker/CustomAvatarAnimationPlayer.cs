@@ -58,7 +58,7 @@ namespace CustomAvatarAnimation
         #region Initialization
 
         public CustomAvatarAnimationPlayer(string name, TimeSpan length, List<AvatarKeyFrame> keyframes)
-            : base(name, length, keyframes ?? new List<AvatarKeyFrame>())
+            : base(name, length, keyframes)
         {
             boneTransformsView = new ReadOnlyCollection<Matrix>(boneTransforms);
             Restart();
@@ -76,11 +76,6 @@ namespace CustomAvatarAnimation
         public void Update(TimeSpan elapsed, bool loop)
         {
             TimeSpan position = currentPosition + elapsed;
-
-            if (position < TimeSpan.Zero)
-            {
-                position = TimeSpan.Zero;
-            }
 
             if (position >= Length)
             {
@@ -122,10 +117,7 @@ namespace CustomAvatarAnimation
             {
                 AvatarKeyFrame keyframe = keyframes[currentKeyframe];
 
-                if (keyframe.Bone >= 0 && keyframe.Bone < boneTransforms.Length)
-                {
-                    boneTransforms[keyframe.Bone] = keyframe.Transform;
-                }
+                boneTransforms[keyframe.Bone] = keyframe.Transform;
 
                 currentKeyframe++;
             }

@@ -70,11 +70,6 @@ namespace AvatarBanker
 
         public AvatarBlendedAnimation(AvatarAnimation animation)
         {
-            if (animation == null)
-            {
-                throw new ArgumentNullException("animation");
-            }
-
             currentAnimation = animation;
             blendedTransformsView = new ReadOnlyCollection<Matrix>(blendedTransforms);
         }
@@ -88,11 +83,6 @@ namespace AvatarBanker
         /// </summary>
         public void Play(AvatarAnimation animation)
         {
-            if (animation == null)
-            {
-                throw new ArgumentNullException("animation");
-            }
-
             if (blending)
             {
                 // Blend on from the pose shown now, so that nothing jumps.

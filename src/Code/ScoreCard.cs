@@ -77,7 +77,7 @@ namespace AvatarBanker
             float lineWidth = SCOREIMAGEWIDTH - linePosition.X - MARGIN;
             float lineHeight = (float)pictureSize / TEXTLINES;
 
-            DrawLine(spriteBatch, player.GamerTag ?? "", linePosition, lineWidth, lineHeight, Color.White);
+            DrawLine(spriteBatch, player.GamerTag, linePosition, lineWidth, lineHeight, Color.White);
             linePosition.Y += lineHeight;
             DrawLine(spriteBatch, "Cash: $" + player.Cash, linePosition, lineWidth, lineHeight, Color.LightGreen);
             linePosition.Y += lineHeight;

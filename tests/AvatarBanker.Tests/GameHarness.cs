@@ -29,7 +29,7 @@ namespace AvatarBanker.Tests
 
             Game = new AvatarBankerGame();
             Game.RunOneFrame();
-            ScreenManager = Game.ScreenManager;
+            ScreenManager = Game.Components.OfType<ScreenManager>().Single();
         }
 
         public void Dispose()

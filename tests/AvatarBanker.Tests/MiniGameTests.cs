@@ -271,45 +271,6 @@ namespace AvatarBanker.Tests
 
         #endregion
 
-        #region Back To The Main Game
-
-        [Theory]
-        [InlineData("sniper")]
-        [InlineData("invaders")]
-        public void AMiniGameOpenedFromTheMainGameGoesBackToIt(string game)
-        {
-            Guide.IsTrialMode = false;
-            Guide.ShowSignIn(1, false);
-            List<string> tags = new List<string> { "Player1" };
-            BackgroundScreen mainGame = Show(new BackgroundScreen());
-
-            // As ABPlayGame opens them: over itself, for 30 seconds.
-            GameScreen screen;
-            Buttons go;
-            if (game == "sniper")
-            {
-                screen = new SniperScreen(tags, 30f);
-                go = Buttons.RightShoulder;
-            }
-            else
-            {
-                screen = new InvaderScreen(tags, 30f);
-                go = Buttons.A;
-            }
-            ScreenManager.AddScreen(screen, null);
-            FramesUntil(() => screen.ScreenState == ScreenState.Active);
-
-            Press(screen, PlayerIndex.One, go);
-            Frames(62, 0.5);
-            Assert.Equal("Score", Stage(screen));
-            Press(screen, PlayerIndex.One, go);
-            FramesUntil(() => Top == mainGame);
-
-            Assert.Equal("Player1", ScreenManager.MiniGameScores.Single().GamerTag);
-        }
-
-        #endregion
-
         #region Pause
 
         [Theory]

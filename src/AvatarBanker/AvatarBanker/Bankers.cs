@@ -9,7 +9,7 @@ namespace AvatarBanker
         #region Fields
 
         // An avatar description is 1021 bytes long.
-        const int DescriptionLength = 1021;
+        const int DESCRIPTIONLENGTH = 1021;
 
         #endregion
 
@@ -37,7 +37,7 @@ namespace AvatarBanker
         /// </summary>
         static byte[] CreateDescription(int seed, byte height)
         {
-            byte[] description = new byte[DescriptionLength];
+            byte[] description = new byte[DESCRIPTIONLENGTH];
 
             for (int i = 0; i < description.Length; i++)
             {

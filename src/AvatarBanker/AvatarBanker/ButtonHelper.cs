@@ -14,15 +14,12 @@ namespace AvatarBanker
         /// <summary>Where the text sits against the height of the icon.</summary>
         public enum TextAlignment
         {
-            Top,
-            Middle,
-            Bottom
+            Middle
         }
 
         /// <summary>Which side of the icon the text goes.</summary>
         public enum TextPosition
         {
-            Left,
             Right
         }
 
@@ -62,29 +59,10 @@ namespace AvatarBanker
             Color buttonColor = new Color((byte)255, (byte)255, (byte)255, color.A);
             spriteBatch.Draw(button, position, null, buttonColor, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
 
+            // Right of the icon, centred against its height.
             Vector2 textOrigin = position;
-
-            switch (textPosition)
-            {
-                case TextPosition.Left:
-                    textOrigin.X -= TEXTGAP + textSize.X;
-                    break;
-                case TextPosition.Right:
-                    textOrigin.X += buttonSize.X + TEXTGAP;
-                    break;
-            }
-
-            switch (textAlignment)
-            {
-                case TextAlignment.Top:
-                    break;
-                case TextAlignment.Middle:
-                    textOrigin.Y += (buttonSize.Y - textSize.Y) / 2;
-                    break;
-                case TextAlignment.Bottom:
-                    textOrigin.Y += buttonSize.Y - textSize.Y;
-                    break;
-            }
+            textOrigin.X += buttonSize.X + TEXTGAP;
+            textOrigin.Y += (buttonSize.Y - textSize.Y) / 2;
 
             // Whole pixels keep the text sharp.
             textOrigin = new Vector2((int)textOrigin.X, (int)textOrigin.Y);

@@ -20,25 +20,39 @@ namespace AvatarBanker
     /// </summary>
     public abstract class GameScreen
     {
+        #region Fields
+
+        bool isPopup;
+        TimeSpan transitionOnTime;
+        TimeSpan transitionOffTime;
+        float transitionPosition = 1;
+        ScreenState screenState = ScreenState.TransitionOn;
+        bool isExiting;
+        bool otherScreenHasFocus;
+        ScreenManager screenManager;
+        PlayerIndex? controllingPlayer;
+
+        #endregion
+
         #region Properties
 
-        public bool IsPopup { get; protected set; }
+        public bool IsPopup { get { return isPopup; } protected set { isPopup = value; } }
 
-        public TimeSpan TransitionOnTime { get; protected set; }
+        public TimeSpan TransitionOnTime { get { return transitionOnTime; } protected set { transitionOnTime = value; } }
 
-        public TimeSpan TransitionOffTime { get; protected set; }
+        public TimeSpan TransitionOffTime { get { return transitionOffTime; } protected set { transitionOffTime = value; } }
 
         /// <summary>1 while off, 0 while fully on.</summary>
-        public float TransitionPosition { get; protected set; } = 1;
+        public float TransitionPosition { get { return transitionPosition; } protected set { transitionPosition = value; } }
 
         public byte TransitionAlpha
         {
             get { return (byte)(255 - TransitionPosition * 255); }
         }
 
-        public ScreenState ScreenState { get; protected set; } = ScreenState.TransitionOn;
+        public ScreenState ScreenState { get { return screenState; } protected set { screenState = value; } }
 
-        public bool IsExiting { get; protected internal set; }
+        public bool IsExiting { get { return isExiting; } protected internal set { isExiting = value; } }
 
         public bool IsActive
         {
@@ -50,11 +64,9 @@ namespace AvatarBanker
             }
         }
 
-        bool otherScreenHasFocus;
+        public ScreenManager ScreenManager { get { return screenManager; } internal set { screenManager = value; } }
 
-        public ScreenManager ScreenManager { get; internal set; }
-
-        public PlayerIndex? ControllingPlayer { get; internal set; }
+        public PlayerIndex? ControllingPlayer { get { return controllingPlayer; } internal set { controllingPlayer = value; } }
 
         #endregion
 

@@ -12,15 +12,14 @@ namespace AvatarBanker
     {
         #region Fields
 
-        public const int MaxInputs = 4;
+        public const int MAXINPUTS = 4;
 
-        public readonly KeyboardState[] CurrentKeyboardStates = new KeyboardState[MaxInputs];
-        public readonly GamePadState[] CurrentGamePadStates = new GamePadState[MaxInputs];
+        public readonly KeyboardState[] CurrentKeyboardStates = new KeyboardState[MAXINPUTS];
+        public readonly GamePadState[] CurrentGamePadStates = new GamePadState[MAXINPUTS];
 
-        public readonly KeyboardState[] LastKeyboardStates = new KeyboardState[MaxInputs];
-        public readonly GamePadState[] LastGamePadStates = new GamePadState[MaxInputs];
+        public readonly GamePadState[] LastGamePadStates = new GamePadState[MAXINPUTS];
 
-        public readonly bool[] GamePadWasConnected = new bool[MaxInputs];
+        public readonly bool[] GamePadWasConnected = new bool[MAXINPUTS];
 
         #endregion
 
@@ -28,9 +27,8 @@ namespace AvatarBanker
 
         public void Update()
         {
-            for (int i = 0; i < MaxInputs; i++)
+            for (int i = 0; i < MAXINPUTS; i++)
             {
-                LastKeyboardStates[i] = CurrentKeyboardStates[i];
                 LastGamePadStates[i] = CurrentGamePadStates[i];
 
                 CurrentKeyboardStates[i] = Keyboard.GetState((PlayerIndex)i);
@@ -103,7 +101,7 @@ namespace AvatarBanker
                 return pressed((int)playerIndex);
             }
 
-            for (int i = 0; i < MaxInputs; i++)
+            for (int i = 0; i < MAXINPUTS; i++)
             {
                 if (pressed(i))
                 {

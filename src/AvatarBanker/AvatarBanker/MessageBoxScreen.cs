@@ -22,7 +22,6 @@ namespace AvatarBanker
         #region Events
 
         public event EventHandler<PlayerIndexEventArgs> Accepted;
-        public event EventHandler<PlayerIndexEventArgs> Cancelled;
 
         #endregion
 
@@ -56,9 +55,6 @@ namespace AvatarBanker
             }
             else if (input.IsNewButtonPress(Buttons.B, ControllingPlayer, out playerIndex))
             {
-                if (Cancelled != null)
-                    Cancelled(this, new PlayerIndexEventArgs(playerIndex));
-
                 ExitScreen();
             }
         }
@@ -78,12 +74,12 @@ namespace AvatarBanker
             Vector2 textSize = font.MeasureString(message);
             Vector2 textPosition = (new Vector2(viewport.Width, viewport.Height) - textSize) / 2;
 
-            const int hPad = 48;
-            const int vPad = 32;
+            const int HPAD = 48;
+            const int VPAD = 32;
             int buttonsHeight = ScreenManager.SmallA.Height + 10;
 
-            Rectangle backgroundRectangle = new Rectangle((int)textPosition.X - hPad, (int)textPosition.Y - vPad,
-                                                          (int)textSize.X + hPad * 2, (int)textSize.Y + vPad * 2 + buttonsHeight);
+            Rectangle backgroundRectangle = new Rectangle((int)textPosition.X - HPAD, (int)textPosition.Y - VPAD,
+                                                          (int)textSize.X + HPAD * 2, (int)textSize.Y + VPAD * 2 + buttonsHeight);
 
             Color color = new Color((byte)255, (byte)255, (byte)255, TransitionAlpha);
 
@@ -121,11 +117,16 @@ namespace AvatarBanker
     /// </summary>
     public class PlayerIndexEventArgs : EventArgs
     {
+        PlayerIndex playerIndex;
+
         public PlayerIndexEventArgs(PlayerIndex playerIndex)
         {
-            PlayerIndex = playerIndex;
+            this.playerIndex = playerIndex;
         }
 
-        public PlayerIndex PlayerIndex { get; private set; }
+        public PlayerIndex PlayerIndex
+        {
+            get { return playerIndex; }
+        }
     }
 }

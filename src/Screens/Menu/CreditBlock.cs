@@ -45,7 +45,7 @@ namespace AvatarBanker
 
         public void AddLine(string line)
         {
-            lines.Add(line ?? "");
+            lines.Add(line);
         }
 
         #endregion
