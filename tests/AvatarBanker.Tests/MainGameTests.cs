@@ -227,6 +227,9 @@ namespace AvatarBanker.Tests
             AvatarDude me = Dude(PlayerIndex.One);
             me.Position = ClearSpot;
             EmptyStreet();
+            // A coin may have dropped on the start spot during the countdown.
+            me.Cash = 0;
+            me.Debt = 0;
 
             ScreenManager.Coins.Add(new CoinStats { Position = ClearSpot });
             ScreenManager.RCoins.Add(new CoinStats { Position = ClearSpot });
@@ -326,6 +329,7 @@ namespace AvatarBanker.Tests
 
             // Collect: the banker goes for the nearest coin.
             bots[0].Position = ClearSpot;
+            bots[0].Cash = 0;
             CoinStats coin = new CoinStats { Position = bots[0].Position + new Vector3(1.5f, 0.48f, 0) };
             ScreenManager.Coins.Add(coin);
             FramesUntil(() => !ScreenManager.Coins.Contains(coin), 120);
