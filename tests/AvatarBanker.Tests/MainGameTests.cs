@@ -103,9 +103,13 @@ namespace AvatarBanker.Tests
             Assert.True(condition(), "the condition did not come true in 10 s");
         }
 
-        /// <summary>No coins or wads in the street, and none due for a while.</summary>
+        /// <summary>No coins, wads or skull in the street, and none due for a while.</summary>
         void EmptyStreet()
         {
+            // The trial's skull shows at a random time and spot; picked up, it turns gold to debt.
+            ScreenManager.TheSkull.ActiveThisRound = false;
+            ScreenManager.TheSkull.IsVisible = false;
+            ScreenManager.TheSkull.IsActive = false;
             ScreenManager.Coins.Clear();
             ScreenManager.RCoins.Clear();
             ScreenManager.WadPositions.Clear();
@@ -265,6 +269,7 @@ namespace AvatarBanker.Tests
         {
             StartGame(2);
             PastCountdown();
+            EmptyStreet();
             AvatarDude me = Dude(PlayerIndex.One);
             AvatarDude other = Dude(PlayerIndex.Two);
             AvatarDude bot = AI[0];
