@@ -231,7 +231,7 @@ namespace AvatarBanker.Tests
             AvatarDude me = Dude(PlayerIndex.One);
             me.Position = ClearSpot;
             EmptyStreet();
-            // A coin may have dropped on the start spot during the countdown.
+            // A coin may have lain within reach of the start spot during the countdown.
             me.Cash = 0;
             me.Debt = 0;
 
@@ -482,7 +482,7 @@ namespace AvatarBanker.Tests
 
         /// <summary>
         /// Runs one player's game to its last second, gives the player and the AI
-        /// players these sums of cash (in an empty street) and waits for the podium.
+        /// players these sums of cash, debt and junk bonds (in an empty street) and waits for the podium.
         /// </summary>
         WinScreenRare Podium(int[] cash, int[] debt, int[] junkBonds)
         {
