@@ -218,7 +218,10 @@ namespace AvatarBanker
                             new Color(Color.White.R, Color.White.G, Color.White.B, fade));
 
             spriteBatch.Draw(ScreenManager.ScrollingBackGroundTex,
-                    ScreenManager.ViewPortRect,
+                    bg1Position,
+                    new Color(Color.White.R, Color.White.G, Color.White.B, fade));
+            spriteBatch.Draw(ScreenManager.ScrollingBackGroundTex,
+                    bg2Position,
                     new Color(Color.White.R, Color.White.G, Color.White.B, fade));
 
             spriteBatch.Draw(ScreenManager.BackGroundTexture,

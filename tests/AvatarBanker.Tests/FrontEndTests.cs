@@ -290,6 +290,10 @@ namespace AvatarBanker.Tests
             Until(() => Top is ABPlayGame);
             Assert.Equal(new[] { one.Gamertag }, (List<string>)Field(Top, "gamerTags"));
             Assert.Equal(3, Field(Top, "numAI"));
+
+            // The login screen is gone: a later sign-in adds it no card.
+            Guide.ShowSignIn(1, false);
+            Assert.Equal(2, Cards(login).Count);
         }
 
         [Fact]

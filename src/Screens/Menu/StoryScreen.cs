@@ -147,7 +147,7 @@ namespace AvatarBanker
                 ScreenManager.ViewPort.TitleSafeArea.X + 225, ScreenManager.ViewPort.TitleSafeArea.Y + 250), Color.Black);
 
             // Draw button instructions
-            buttonVector = new Vector2(ScreenManager.OrigTileSafeArea.X + ScreenManager.OrigTileSafeArea.Width - (ScreenManager.SmallA.Width + ScreenManager.Font.MeasureString(Resources.Accept).X + 25),
+            buttonVector = new Vector2(ScreenManager.OrigTileSafeArea.X + ScreenManager.OrigTileSafeArea.Width - (ScreenManager.SmallA.Width + ScreenManager.Font.MeasureString(Resources.Continue).X + 25),
               ScreenManager.OrigTileSafeArea.Y + ScreenManager.OrigTileSafeArea.Height - (ScreenManager.SmallA.Height) - (ScreenManager.SmallB.Height) - 25);
 
             ButtonHelper.Draw(ScreenManager.SmallA, Resources.Continue, batch, ButtonHelper.TextAlignment.Middle, ButtonHelper.TextPosition.Right,

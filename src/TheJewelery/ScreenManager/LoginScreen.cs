@@ -128,6 +128,8 @@ namespace AvatarBanker
         }
         public override void UnloadContent()
         {
+            SignedInGamer.SignedIn -= new EventHandler<SignedInEventArgs>(SignedInGamer_SignedIn);
+            SignedInGamer.SignedOut -= new EventHandler<SignedOutEventArgs>(SignedInGamer_SignedOut);
             content.Unload();
         }
 

@@ -129,7 +129,7 @@ namespace AvatarBanker
 
             spriteBatch.DrawString(gameFont, scoringText, new Vector2(ScreenManager.ViewPort.TitleSafeArea.X, ScreenManager.ViewPort.TitleSafeArea.Y), Color.Yellow);
             buttonVector = new Vector2(ScreenManager.OrigTileSafeArea.X + ScreenManager.OrigTileSafeArea.Width - (ScreenManager.SmallA.Width +
-                        ScreenManager.Font.MeasureString(Resources.Accept).X + 25), ScreenManager.OrigTileSafeArea.Y + ScreenManager.OrigTileSafeArea.Height -
+                        ScreenManager.Font.MeasureString(Resources.Continue).X + 25), ScreenManager.OrigTileSafeArea.Y + ScreenManager.OrigTileSafeArea.Height -
                         ScreenManager.SmallA.Height - ScreenManager.SmallB.Height - 25);
 
             ButtonHelper.Draw(ScreenManager.SmallA, Resources.Continue, spriteBatch, ButtonHelper.TextAlignment.Middle,

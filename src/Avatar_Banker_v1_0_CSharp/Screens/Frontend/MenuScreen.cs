@@ -246,7 +246,9 @@ namespace AvatarBanker
             // draw the background
             spriteBatch.Draw(ScreenManager.BlankTexture, fullscreen, new Color(Color.White.R, Color.White.G, Color.White.B, fade));
 
-            spriteBatch.Draw(ScreenManager.ScrollingBackGroundTex, ScreenManager.ViewPortRect,
+            spriteBatch.Draw(ScreenManager.ScrollingBackGroundTex, bg1Position,
+                new Color(Color.White.R, Color.White.G, Color.White.B, fade));
+            spriteBatch.Draw(ScreenManager.ScrollingBackGroundTex, bg2Position,
                 new Color(Color.White.R, Color.White.G, Color.White.B, fade));
 
             spriteBatch.Draw(ScreenManager.BackGroundTexture, fullscreen,
