@@ -186,6 +186,13 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         #endregion
+
+        /// <summary>
+        /// Releases the renderer; this one holds nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     #endregion

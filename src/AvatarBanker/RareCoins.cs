@@ -376,6 +376,7 @@ namespace AvatarBanker
                             if (Vector3.Distance(aiPlayers[i].Position, aiPlayers[i].Target) < 0.05f || aiPlayers[i].Target == Vector3.Zero)
                             {
                                 aiPlayers[i].Target = ScreenManager.Coins[NextCoin(aiPlayers[i].Position)].Position;
+                                aiPlayers[i].Target.Y = aiPlayers[i].Position.Y;
                                 aiMove = true;
                                
                             }

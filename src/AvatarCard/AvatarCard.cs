@@ -44,7 +44,7 @@ namespace AvatarBanker
             }
             else
             {
-                lastPreset = AvatarAnimationPreset.MaleLaugh;
+                lastPreset = AvatarAnimationPreset.FemaleLaugh;
             }
 
 
@@ -244,7 +244,7 @@ namespace AvatarBanker
             }
 
             Position.Y = random.Next(MINY, MAXY);
-            avatarMoveSpeed = random.Next(MINMOVESPEED, MAXMOVESPEED);
+            avatarMoveSpeed = random.Next(MINMOVESPEED, MAXMOVESPEED + 1);
         }
 
         public void Initialize(GraphicsDevice graphics, ContentManager content)

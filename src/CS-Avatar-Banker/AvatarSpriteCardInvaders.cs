@@ -75,7 +75,7 @@ namespace AvatarBanker
                 case 1: Position.X = 1330; Effects = SpriteEffects.None; break;
             }
             Position.Y = random.Next(MINY, MAXY);
-            avatarMoveSpeed = random.Next(MINMOVESPEED, MAXMOVESPEED);
+            avatarMoveSpeed = random.Next(MINMOVESPEED, MAXMOVESPEED + 1);
         }
 
         #region Public Initialize
@@ -187,7 +187,7 @@ namespace AvatarBanker
                     // Render the avatar.
                     if (CurrentMode == AvatarMode.Run)
                         AvatarRenderer.Draw(RunAnimation.BoneTransforms, customExpression);
-                    else if (CurrentMode == AvatarMode.Walk)
+                    else if (CurrentMode == AvatarMode.Walk || CurrentMode == AvatarMode.Stop)
                         AvatarRenderer.Draw(WalkAnimation.BoneTransforms, customExpression);
                     else if (CurrentMode == AvatarMode.StarJump)
                         AvatarRenderer.Draw(StarJumpAnimation.BoneTransforms, customExpression);

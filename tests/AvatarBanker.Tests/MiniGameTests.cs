@@ -203,10 +203,12 @@ namespace AvatarBanker.Tests
 
             Frames(11, 0.5);   // the count down
             Frames(1);
-            Assert.All(ai, dude => Assert.Contains(ScreenManager.Coins, coin => coin.Position == dude.Target));
+            // Each AI player heads for the spot on the ground under a coin, and stays on the ground.
+            Assert.All(ai, dude => Assert.Contains(ScreenManager.Coins, coin => new Vector3(coin.Position.X, 0, coin.Position.Z) == dude.Target));
             float[] away = ai.Select(dude => Vector3.Distance(dude.Position, dude.Target)).ToArray();
             Frames(1);
             Assert.All(ai, dude => Assert.True(Vector3.Distance(dude.Position, dude.Target) < away[ai.IndexOf(dude)]));
+            Assert.All(ai, dude => Assert.Equal(0f, dude.Position.Y));
 
             // The AI players are sent far off; player one steps onto a coin.
             foreach (AvatarDude dude in ai)
@@ -242,6 +244,7 @@ namespace AvatarBanker.Tests
         {
             Guide.ShowSignIn(1, false);
             Guide.ShowSignIn(1, false);
+            Guide.ShowSignIn(1, false);
             ChooseFromPlayMenu(RelaxTime);
             FramesUntil(() => Top is MassageScreen && Top.ScreenState == ScreenState.Active, 600, 0.1);
             MassageScreen relax = (MassageScreen)Top;
@@ -251,10 +254,17 @@ namespace AvatarBanker.Tests
             Assert.NotNull(one);
             Assert.NotNull(two);
 
-            // Player two holds B with the triggers part way: pad two rumbles that strongly.
+            // The three avatars step forward once, then stand.
+            Frames(2);
+            Vector3 standing = one.Position;
+            Frames(5);
+            Assert.Equal(standing, one.Position);
+
+            // Player two holds B with the triggers part way: pad two rumbles that strongly,
+            // whatever the triggers of player three, whose pad is read after.
             Hold(relax, PlayerIndex.Two, Vector2.Zero, 0.25f, 0.75f, Buttons.B);
-            Assert.Equal(0.25f, Field<float>(relax, "leftMotor"));
-            Assert.Equal(0.75f, Field<float>(relax, "rightMotor"));
+            Assert.Equal(0.25f, Field<float[]>(relax, "leftMotors")[1]);
+            Assert.Equal(0.75f, Field<float[]>(relax, "rightMotors")[1]);
             Assert.True(two.IsTickShowing);
             Assert.Equal(AnimationType.Clap, two.CurrentType);
             Assert.False(one.IsTickShowing);

@@ -61,6 +61,8 @@ namespace AvatarBanker
         float welcomeDelay = 2.5f;
         float rightMotor = 0.2f;
         float leftMotor = 0.2f;
+        float[] rightMotors = new float[4];
+        float[] leftMotors = new float[4];
 
         List<string> gamerTags = new List<string>();
 
@@ -249,7 +251,7 @@ namespace AvatarBanker
                         playerCount++;
                     }
                 }
-                if (playerCount < 3)
+                if (playerCount <= 3)
                 {
                     playerCount = 3;
                     positionsSet = true;
@@ -392,22 +394,30 @@ namespace AvatarBanker
                     if (input.IsButtonPress(Buttons.A, playerIndex, out player))
                     {
                         aDown = true;
+                        leftMotors[0] = leftMotor;
+                        rightMotors[0] = rightMotor;
                        
                     }
 
                     if (input.IsButtonPress(Buttons.B, playerIndex, out player))
                     {
                         bDown = true;
+                        leftMotors[1] = leftMotor;
+                        rightMotors[1] = rightMotor;
                     }
 
                     if (input.IsButtonPress(Buttons.X, playerIndex, out player))
                     {
                         xDown = true;
+                        leftMotors[2] = leftMotor;
+                        rightMotors[2] = rightMotor;
                     }
 
                     if (input.IsButtonPress(Buttons.Y, playerIndex, out player))
                     {
                         yDown = true;
+                        leftMotors[3] = leftMotor;
+                        rightMotors[3] = rightMotor;
                     }
 
                     if (input.IsNewButtonPress(Buttons.Back, playerIndex, out player))
@@ -427,7 +437,7 @@ namespace AvatarBanker
 
             if (gamer != null && IsTakingPart(gamer.Gamertag))
             {
-                GamePad.SetVibration(playerIndex, leftMotor, rightMotor);
+                GamePad.SetVibration(playerIndex, leftMotors[(int)playerIndex], rightMotors[(int)playerIndex]);
                 AvatarDude theDude = gamer.Tag as AvatarDude;
                 if (theDude != null)
                 {
@@ -498,7 +508,7 @@ namespace AvatarBanker
                 spriteBatch.Draw(blankTexture, motorRect, Color.YellowGreen);
                 spriteBatch.DrawString(calibri22, "Right Motor : " + ((int)(rightMotor * 100f)).ToString() + "%", new Vector2(motorRect.X, motorRect.Y + barHeight), Color.White);
 
-                DrawText("Press ~ to exit", new Vector2(ScreenManager.ViewPort.TitleSafeArea.X, ScreenManager.ViewPort.TitleSafeArea.Y + ScreenManager.ViewPort.TitleSafeArea.Height - calibri22.MeasureString("Press ~ to exit").Y), ref spriteBatch, ref calibri28);
+                DrawText("Press ~ to exit", new Vector2(ScreenManager.ViewPort.TitleSafeArea.X, ScreenManager.ViewPort.TitleSafeArea.Y + ScreenManager.ViewPort.TitleSafeArea.Height - calibri28.MeasureString("Press ~ to exit").Y), ref spriteBatch, ref calibri28);
             }
             #endregion
 

@@ -261,18 +261,23 @@ namespace AvatarBanker
                         UpdateAI(gameTime);
 
                         //Update Card Positions
+                        int cardsGone = 0;
                         for (int i = 0; i < AvatarCards.Count; i++)
                         {
                             AvatarCards[i].Update(gameTime, ScreenManager.GraphicsDevice, ScreenManager.SpriteBatch);
                             if (AvatarCards[i].Position.X > 1280 + 75 || AvatarCards[i].Position.X < -75)
                             {
+                                AvatarCards[i].RenderTarget.Dispose();
+                                AvatarCards[i].AvatarRenderer.Dispose();
                                 AvatarCards.RemoveAt(i);
 
                                 i--;
 
-                                AddAvatarCard();
+                                cardsGone++;
                             }
                         }
+                        for (int i = 0; i < cardsGone; i++)
+                            AddAvatarCard();
 
                         break;
 

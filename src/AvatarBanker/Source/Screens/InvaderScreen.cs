@@ -487,7 +487,7 @@ namespace AvatarBanker
                 int time = (int)gameLength;
                 Vector2 winPos = new Vector2(ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.X +
                     ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Width / 2 -
-                    calibri28.MeasureString(time.ToString()).Y / 2,
+                    calibri28.MeasureString(time.ToString()).X / 2,
                     ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Y);
                 spriteBatch.DrawString(calibri28, time.ToString(), winPos, Color.YellowGreen);
 
@@ -938,10 +938,10 @@ namespace AvatarBanker
                             for (int j = 0; j < EnemyGrid.COLS; j++)
                             {
                                 enemyGrid.Participants[i, j].Position.Y += EnemyGrid.YSEPARATION + AVHEIGHT;
-                                enemySpeedModifier +=
-                                    ENEMYSPEEDADJUST;
                             }
                         }
+                        enemySpeedModifier +=
+                            ENEMYSPEEDADJUST;
 
                         enemyGrid.MoveRight = false;
                     }
@@ -965,10 +965,10 @@ namespace AvatarBanker
                             for (int j = 0; j < EnemyGrid.COLS; j++)
                             {
                                 enemyGrid.Participants[i, j].Position.Y += EnemyGrid.YSEPARATION + AVHEIGHT;
-                                enemySpeedModifier +=
-                                    ENEMYSPEEDADJUST;
                             }
                         }
+                        enemySpeedModifier +=
+                            ENEMYSPEEDADJUST;
 
                         enemyGrid.MoveRight = true;
                     }
