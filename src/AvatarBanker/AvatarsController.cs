@@ -360,7 +360,7 @@ namespace AvatarBanker {
                 }
                 else {
                     if (Renderer.IsLoaded) {
-                        BonesToWorldSpace(Renderer, currentAnimation, bonesWorldSpace);
+                        BonesToWorldSpace(Renderer, CurrentBoneTransforms, bonesWorldSpace);
                     }
                 }
 
@@ -402,6 +402,7 @@ namespace AvatarBanker {
 
             CurrentType = (AnimationType)random.Next(3);
             IdleAnimations[(int)CurrentType].CurrentPosition = TimeSpan.Zero;
+            EndOfAnimation = false;
         }
 
         private void PlayOtherAnimation(int animationIndex) {
@@ -552,11 +553,10 @@ namespace AvatarBanker {
             CommiserateAnimations[2] = new AvatarAnimation(AvatarAnimationPreset.MaleConfused);
         }
         private static void BonesToWorldSpace(AvatarRenderer renderer,
-    AvatarAnimation animation,
+    IList<Matrix> bonesLocalSpace,
     List<Matrix> boneToUpdate) {
             // Get the bind pose and current transform data
             IList<Matrix> bindPose = renderer.BindPose;
-            IList<Matrix> bonesLocalSpace = animation.BoneTransforms;
             IList<int> parentBones = renderer.ParentBones;
 
             // For each bone, multiply its matrix by the parent matrix

@@ -106,6 +106,7 @@ namespace AvatarBanker
         float showZombieFor = 0.75f;
 
         string fartCollector = "";
+        string leader = "";
         string newScores = "";
         string oldScores = "";
 
@@ -204,7 +205,7 @@ namespace AvatarBanker
                         }
                         else
                         {
-                            player = new AvatarDude(signedInGamer.Gamertag, bankStartPositions[imageCounter - 1], AvatarDescription.CreateRandom());
+                            player = new AvatarDude(signedInGamer.Gamertag, playerStartPositions[imageCounter - 1], AvatarDescription.CreateRandom());
                         }
 
                         player.FlagIndex = ScreenManager.GetRandomFlagIndex();
@@ -495,6 +496,7 @@ namespace AvatarBanker
                     }
 
                     playerScores.Sort();
+                    leader = playerScores[0].Player;
                     newScores = GetScoreKey(playerScores);
                     if (oldScores != newScores && !shortSwoosh.IsPlaying)
                     {
@@ -759,7 +761,7 @@ namespace AvatarBanker
                             {
                                 if (aiPlayers[i].TimeTillNextBailOut >= 10f)
                                 {
-                                    if (playerScores[0].Player != aiPlayers[i].GamerTag && random.NextDouble() > 0.0001f)
+                                    if (leader != aiPlayers[i].GamerTag && random.NextDouble() > 0.0001f)
                                     {
                                         aiPlayers[i].BailOutAttempts++;
                                         aiPlayers[i].CurrentAction = AIActions.BailOut;
@@ -930,6 +932,7 @@ namespace AvatarBanker
 
                         if (move)
                         {
+                            destination.Y = aiPlayers[i].Position.Y;
                             direction = Vector3.Normalize(destination - aiPlayers[i].Position);
                             aiPlayers[i].Position += direction * aiPlayers[i].Speed;
                         }
@@ -1184,9 +1187,9 @@ namespace AvatarBanker
                 else
                 {
                     spriteBatch.Draw(ScreenManager.LimboBg, ScreenManager.ViewPortRect, Color.White);
-                    int timeInLimbo = (int)(ScreenManager.TheSkull.TimeActive - 15f);
+                    int timeInLimbo = (int)(15f - ScreenManager.TheSkull.TimeActive);
                     Viewport viewPort3 = ScreenManager.GraphicsDevice.Viewport;
-                    Vector2 measurement2 = new Vector2((viewPort3.TitleSafeArea.X + ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Width / 2) - (calibri28.MeasureString(timeInLimbo.ToString()).Y / 2), ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Y);
+                    Vector2 measurement2 = new Vector2((viewPort3.TitleSafeArea.X + ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Width / 2) - (calibri28.MeasureString(timeInLimbo.ToString()).X / 2), ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Y);
                     spriteBatch.DrawString(calibri28, timeInLimbo.ToString(), measurement2, Color.YellowGreen);
                 }
                 spriteBatch.End();
@@ -1224,7 +1227,7 @@ namespace AvatarBanker
                         }
                         if (player.Debt > 0 && player.OtherBankIntersect)
                         {
-                            DrawModel(GetMatrixTranforms(ScreenManager.YModel), ScreenManager.XModel, Vector3.Zero, (player.Position + new Vector3(0, player.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
+                            DrawModel(GetMatrixTranforms(ScreenManager.XModel), ScreenManager.XModel, Vector3.Zero, (player.Position + new Vector3(0, player.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
                         }
                     }
                 }
@@ -1355,7 +1358,7 @@ namespace AvatarBanker
                 int gameTimeAsInt = (int)gameTimeLeft;
 
                 Viewport viewPort2 = ScreenManager.GraphicsDevice.Viewport;
-                Vector2 measurement = new Vector2((viewPort2.TitleSafeArea.X + ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Width / 2) - (calibri28.MeasureString(gameTimeAsInt.ToString()).Y / 2), ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Y);
+                Vector2 measurement = new Vector2((viewPort2.TitleSafeArea.X + ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Width / 2) - (calibri28.MeasureString(gameTimeAsInt.ToString()).X / 2), ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Y);
 
                 spriteBatch.DrawString(calibri28, gameTimeAsInt.ToString(), measurement, Color.YellowGreen);
 
@@ -1427,9 +1430,9 @@ namespace AvatarBanker
                     }
 
                     DrawModel(transforms, player.BankModel, rot, player.BankPosition / player.BankScale, player.BankScale);
-                    DrawModel(transforms, ScreenManager.BowlerHat, new Vector3(0, MathHelper.ToRadians(90f), 0), player.BankPosition / player.BankScale + (hatOffSet / COINSCALE), COINSCALE);
+                    DrawModel(GetMatrixTranforms(ScreenManager.BowlerHat), ScreenManager.BowlerHat, new Vector3(0, MathHelper.ToRadians(90f), 0), player.BankPosition / player.BankScale + (hatOffSet / COINSCALE), COINSCALE);
 
-                    DrawFlagPoles(player.BankPosition, player.FlagIndex, transforms);
+                    DrawFlagPoles(player.BankPosition, player.FlagIndex, GetMatrixTranforms(ScreenManager.FlagPole.Model));
 
                     bankPosition++;
                 }
@@ -1456,9 +1459,9 @@ namespace AvatarBanker
                 }
 
                 DrawModel(transforms, aiPlayer.BankModel, rot, aiPlayer.BankPosition / aiPlayer.BankScale, aiPlayer.BankScale);
-                DrawModel(transforms, ScreenManager.BowlerHat, new Vector3(0, MathHelper.ToRadians(90f), 0), aiPlayer.BankPosition / aiPlayer.BankScale + (hatOffSet / COINSCALE), COINSCALE);
+                DrawModel(GetMatrixTranforms(ScreenManager.BowlerHat), ScreenManager.BowlerHat, new Vector3(0, MathHelper.ToRadians(90f), 0), aiPlayer.BankPosition / aiPlayer.BankScale + (hatOffSet / COINSCALE), COINSCALE);
 
-                DrawFlagPoles(aiPlayer.BankPosition, aiPlayer.FlagIndex, transforms);
+                DrawFlagPoles(aiPlayer.BankPosition, aiPlayer.FlagIndex, GetMatrixTranforms(ScreenManager.FlagPole.Model));
 
                 bankPosition++;
             }
@@ -2114,7 +2117,7 @@ namespace AvatarBanker
                         if (fullBankBS.Intersects(player2.BankSphere))
                         {
                             player.OtherBankIntersect = true;
-                            break;
+                            return;
                         }
                     }
                 }
@@ -2194,12 +2197,12 @@ namespace AvatarBanker
 
         Vector3 GetRandomBank(int currentPlayer)
         {
-            int bankToDump = random.Next(bankStartPositions.Length);
+            int bankToDump = random.Next(gamerTags.Count + aiPlayers.Count);
 
             Vector3 bankPosition = Vector3.Zero;
 
             while (bankToDump == currentPlayer)
-                bankToDump = random.Next(bankStartPositions.Length);
+                bankToDump = random.Next(gamerTags.Count + aiPlayers.Count);
 
             return bankStartPositions[bankToDump];
         }
@@ -2229,7 +2232,7 @@ namespace AvatarBanker
             {
                 ScreenManager.TheSniper.ActiveThisRound = true;
                 ScreenManager.TheSniper.Model.Position = RandomVector3();
-                ScreenManager.TheSkull.Model.Position.Y = 1f;
+                ScreenManager.TheSniper.Model.Position.Y = 1f;
                 ScreenManager.TheSniper.TimeTillDisplay = (float)random.Next((int)SNIPETOAPPEARIN);
             }
             else
@@ -2246,7 +2249,7 @@ namespace AvatarBanker
             {
                 ScreenManager.TheFart.ActiveThisRound = true;
                 ScreenManager.TheFart.Model.Position = RandomVector3();
-                ScreenManager.TheSkull.Model.Position.Y = 1f;
+                ScreenManager.TheFart.Model.Position.Y = 1f;
                 ScreenManager.TheFart.TimeTillDisplay = (float)random.Next(60, 120);
             }
             else

@@ -38,14 +38,14 @@ namespace AvatarBanker.Tests
 
         /// <summary>
         /// Signs players in and loads the game as LoginScreen.StartGame does, with AI
-        /// players making up four; runs it past the story (instructions already seen).
+        /// players making up four unless told how many; runs it past the story (instructions already seen).
         /// </summary>
-        ABPlayGame StartGame(int players)
+        ABPlayGame StartGame(int players, int? numAI = null)
         {
             while (Gamer.SignedInGamers.Count < players)
                 Guide.ShowSignIn(1, false);
 
-            game = new ABPlayGame(Gamer.SignedInGamers.Select(g => g.Gamertag).ToList(), 4 - players);
+            game = new ABPlayGame(Gamer.SignedInGamers.Select(g => g.Gamertag).ToList(), numAI ?? 4 - players);
             LoadingScreen.Load(ScreenManager, true, null, game);
             FramesUntil(() => Screens.Length == 1 && Top is LoadingScreen, 100, 0.1);
 
@@ -191,6 +191,16 @@ namespace AvatarBanker.Tests
             Frames(20, 0.5);
             Assert.InRange(GameTimeLeft, 109f, 110.5f);
             Assert.NotEqual(aiStart, AI.Select(a => a.Position).ToArray());
+
+            // The first idle has played out: the next one plays on, not restarting every frame.
+            List<TimeSpan> idled = new List<TimeSpan>();
+            for (int i = 0; i < 8; i++)
+            {
+                Frames(1, 0.25);
+                idled.Add(me.IdleAnimations[(int)me.CurrentType].CurrentPosition);
+            }
+            Assert.Contains(idled, position => position > TimeSpan.Zero);
+
             Hold(Pad(PlayerIndex.One, new Vector2(1, 0), 0, 0), 1);
             Assert.True(me.Position.X > myStart.X);
         }
@@ -339,6 +349,7 @@ namespace AvatarBanker.Tests
             ScreenManager.Coins.Add(coin);
             FramesUntil(() => !ScreenManager.Coins.Contains(coin), 120);
             Assert.Equal(100, bots[0].Cash);
+            Assert.Equal(0f, bots[0].Position.Y);
 
             // Dump: walk to a bank and hand its owner the debt, 100 at a time as 125 junk.
             EmptyStreet();
@@ -360,6 +371,17 @@ namespace AvatarBanker.Tests
             FramesUntil(() => bots[1].JunkBonds == 0, 60, 0.25);
             Assert.True(bots[1].IsTickShowing);
             Assert.Equal(AIActions.Collect, bots[1].CurrentAction);
+
+            // One player and one AI: the AI picks the player's bank, the only other bank in use.
+            StartGame(1, 1);
+            PastCountdown();
+            for (int i = 0; i < 10; i++)
+            {
+                AI[0].DestinationBank = Vector3.Zero;
+                AI[0].CurrentAction = AIActions.Dump;
+                Frames(1);
+                Assert.Equal(myBank, AI[0].DestinationBank);
+            }
         }
 
         #endregion

@@ -106,7 +106,7 @@ namespace AvatarBanker
         private ModelEntity NewModelEntity()
         {
             ModelEntity entity = new ModelEntity();
-            entity.Scale = (float)(random.Next(0, 5)) / 100;
+            entity.Scale = (float)(random.Next(1, 6)) / 100;
             entity.MyGravity = (float)random.Next(250, 500) / 100;
             entity.CurrentPosition.Y = STARTHEIGHT;
             entity.CurrentPosition.X = random.Next(-5, 5);
