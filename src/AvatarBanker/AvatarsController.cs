@@ -232,11 +232,9 @@ namespace AvatarBanker {
                 Matrix.CreateRotationZ(Rotation.Z) *
                 Matrix.CreateTranslation(Position) *
                 Matrix.CreateScale(Scale);
-           AvatarAnimation currentAnimation = IdleAnimations[0];
             if ((int)CurrentType < 4) {
                 IdleAnimations[(int)CurrentType].Update(gameTime.ElapsedGameTime, false);
                 CurrentBoneTransforms = IdleAnimations[(int)CurrentType].BoneTransforms;
-                currentAnimation = IdleAnimations[(int)CurrentType];
                 if (IdleAnimations[(int)CurrentType].CurrentPosition == IdleAnimations[(int)CurrentType].Length) {
                     EndOfAnimation = true;
                 }
@@ -268,7 +266,6 @@ namespace AvatarBanker {
                 timeToUpdateWith = TimeSpan.FromTicks(timeToUpdateWith.Ticks * 1);
                 laughAnimation.Update(timeToUpdateWith, false);
                 CurrentBoneTransforms = laughAnimation.BoneTransforms;
-                currentAnimation = laughAnimation;
                 if (laughAnimation.CurrentPosition == laughAnimation.Length) {
                     laughAnimation.CurrentPosition = TimeSpan.FromTicks(0);
                     CurrentType = AnimationType.Run;
@@ -279,7 +276,6 @@ namespace AvatarBanker {
                 timeToUpdateWith = TimeSpan.FromTicks(timeToUpdateWith.Ticks * 1);
                 laughAnimation.Update(timeToUpdateWith, false);
                 CurrentBoneTransforms = laughAnimation.BoneTransforms;
-                currentAnimation = laughAnimation;
                 if (laughAnimation.CurrentPosition == laughAnimation.Length) {
                     laughAnimation.CurrentPosition = TimeSpan.FromTicks(0);
                 }
@@ -289,7 +285,6 @@ namespace AvatarBanker {
                 timeToUpdateWith = TimeSpan.FromTicks(timeToUpdateWith.Ticks * 1);
                 waveAnimation.Update(timeToUpdateWith, false);
                 CurrentBoneTransforms = waveAnimation.BoneTransforms;
-                currentAnimation = waveAnimation;
                 if (waveAnimation.CurrentPosition == waveAnimation.Length) {
                     waveAnimation.CurrentPosition = TimeSpan.FromTicks(0);
                 }
@@ -299,7 +294,6 @@ namespace AvatarBanker {
                 timeToUpdateWith = TimeSpan.FromTicks(timeToUpdateWith.Ticks * 1);
                 clapAnimation.Update(timeToUpdateWith, false);
                 CurrentBoneTransforms = clapAnimation.BoneTransforms;
-                currentAnimation = clapAnimation;
                 if (clapAnimation.CurrentPosition == clapAnimation.Length) {
                     clapAnimation.CurrentPosition = TimeSpan.FromTicks(0);
                 }
@@ -307,37 +301,31 @@ namespace AvatarBanker {
             else if (CurrentType == AnimationType.Celebrate1) {
                 CelebrateAnimations[0].Update(gameTime.ElapsedGameTime, true);
                 CurrentBoneTransforms = CelebrateAnimations[0].BoneTransforms;
-                currentAnimation = CelebrateAnimations[0];
                 EndOfAnimation = false;
             }
             else if (CurrentType == AnimationType.Celebrate2) {
                 CelebrateAnimations[1].Update(gameTime.ElapsedGameTime, true);
                 CurrentBoneTransforms = CelebrateAnimations[1].BoneTransforms;
-                currentAnimation = CelebrateAnimations[1];
                 EndOfAnimation = false;
             }
             else if (CurrentType == AnimationType.Celebrate3) {
                 CelebrateAnimations[2].Update(gameTime.ElapsedGameTime, true);
                 CurrentBoneTransforms = CelebrateAnimations[2].BoneTransforms;
-                currentAnimation = CelebrateAnimations[2];
                 EndOfAnimation = false;
             }
             else if (CurrentType == AnimationType.Commiserate1) {
                 CommiserateAnimations[0].Update(gameTime.ElapsedGameTime, true);
                 CurrentBoneTransforms = CommiserateAnimations[0].BoneTransforms;
-                currentAnimation = CommiserateAnimations[0];
                 EndOfAnimation = false;
             }
             else if (CurrentType == AnimationType.Commiserate2) {
                 CommiserateAnimations[1].Update(gameTime.ElapsedGameTime, true);
                 CurrentBoneTransforms = CommiserateAnimations[1].BoneTransforms;
-                currentAnimation = CommiserateAnimations[1];
                 EndOfAnimation = false;
             }
             else if (CurrentType == AnimationType.Commiserate3) {
                 CommiserateAnimations[2].Update(gameTime.ElapsedGameTime, true);
                 CurrentBoneTransforms = CommiserateAnimations[2].BoneTransforms;
-                currentAnimation = CommiserateAnimations[2];
                 EndOfAnimation = false;
             }
             else {
