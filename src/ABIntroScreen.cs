@@ -126,14 +126,14 @@ namespace AvatarBanker
 
             if (currentImageIndex == introImages.Length - 1)
             {
-                buttonVector = new Vector2(ScreenManager.OrigTileSafeArea.X + ScreenManager.OrigTileSafeArea.Width -
-                    (ScreenManager.SmallA.Width + ScreenManager.Font.MeasureString(Resources.Continue).X + 25), ScreenManager.OrigTileSafeArea.Y + ScreenManager.OrigTileSafeArea.Height - ScreenManager.SmallA.Height - ScreenManager.SmallB.Height - 25);
+                buttonVector = new Vector2(ScreenManager.OrigTitleSafeArea.X + ScreenManager.OrigTitleSafeArea.Width -
+                    (ScreenManager.SmallA.Width + ScreenManager.Font.MeasureString(Resources.Continue).X + 25), ScreenManager.OrigTitleSafeArea.Y + ScreenManager.OrigTitleSafeArea.Height - ScreenManager.SmallA.Height - ScreenManager.SmallB.Height - 25);
                 ButtonHelper.Draw(ScreenManager.SmallA, Resources.Continue, spriteBatch, ButtonHelper.TextAlignment.Middle, ButtonHelper.TextPosition.Right, buttonVector, ScreenManager.Font, Color.Red);
             }
             else
             {
-                buttonVector = new Vector2(ScreenManager.OrigTileSafeArea.X + ScreenManager.OrigTileSafeArea.Width -
-                    (ScreenManager.SmallA.Width + ScreenManager.Font.MeasureString(Resources.Next).X + 25), ScreenManager.OrigTileSafeArea.Y + ScreenManager.OrigTileSafeArea.Height - ScreenManager.SmallA.Height - ScreenManager.SmallB.Height - 25);
+                buttonVector = new Vector2(ScreenManager.OrigTitleSafeArea.X + ScreenManager.OrigTitleSafeArea.Width -
+                    (ScreenManager.SmallA.Width + ScreenManager.Font.MeasureString(Resources.Next).X + 25), ScreenManager.OrigTitleSafeArea.Y + ScreenManager.OrigTitleSafeArea.Height - ScreenManager.SmallA.Height - ScreenManager.SmallB.Height - 25);
                 ButtonHelper.Draw(ScreenManager.SmallA, Resources.Next, spriteBatch, ButtonHelper.TextAlignment.Middle, ButtonHelper.TextPosition.Right, buttonVector, ScreenManager.Font, Color.White);
             }
 

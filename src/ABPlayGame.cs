@@ -1017,9 +1017,9 @@ namespace AvatarBanker
                 {
                     player1.UpdateAvatarMovement(gameTime, input.CurrentGamePadStates[(int)playerIndex].ThumbSticks.Left);
 
-                    BoundingSphere playerBoundinbSphere = player1.PlayerSphere;
+                    BoundingSphere playerBoundingSphere = player1.PlayerSphere;
 
-                    if (!playerBoundinbSphere.Intersects(playAreaBox))
+                    if (!playerBoundingSphere.Intersects(playAreaBox))
                     {
                         player1.UpdateAvatarMovement(gameTime, input.CurrentGamePadStates[(int)playerIndex].ThumbSticks.Left, true);
                     }
@@ -1205,11 +1205,11 @@ namespace AvatarBanker
 
                     if (player.IsTickShowing)
                     {
-                        DrawModel(GetMatrixTranforms(ScreenManager.Tick), ScreenManager.Tick, Vector3.Zero, (player.Position + new Vector3(0, player.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
+                        DrawModel(GetMatrixTransforms(ScreenManager.Tick), ScreenManager.Tick, Vector3.Zero, (player.Position + new Vector3(0, player.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
                     }
                     else if (player.IsCrossShowing)
                     {
-                        DrawModel(GetMatrixTranforms(ScreenManager.Cross), ScreenManager.Cross, Vector3.Zero, (player.Position + new Vector3(0, player.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
+                        DrawModel(GetMatrixTransforms(ScreenManager.Cross), ScreenManager.Cross, Vector3.Zero, (player.Position + new Vector3(0, player.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
                     }
                     else
                     {
@@ -1218,16 +1218,16 @@ namespace AvatarBanker
                             if (player.TimeInBailOutZone >= 0.75f)
                             {
                                 int showNumber = (5 - (int)player.TimeInBailOutZone);
-                                DrawModel(GetMatrixTranforms(ScreenManager.Numbers[showNumber - 1]), ScreenManager.Numbers[showNumber - 1], Vector3.Zero, (player.Position + new Vector3(0f, player.Description.Height * 1.35f, 0)) / 0.1f, 0.1f);
+                                DrawModel(GetMatrixTransforms(ScreenManager.Numbers[showNumber - 1]), ScreenManager.Numbers[showNumber - 1], Vector3.Zero, (player.Position + new Vector3(0f, player.Description.Height * 1.35f, 0)) / 0.1f, 0.1f);
                             }
                             else
                             {
-                                DrawModel(GetMatrixTranforms(ScreenManager.YModel), ScreenManager.YModel, Vector3.Zero, (player.Position + new Vector3(0, player.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
+                                DrawModel(GetMatrixTransforms(ScreenManager.YModel), ScreenManager.YModel, Vector3.Zero, (player.Position + new Vector3(0, player.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
                             }
                         }
                         if (player.Debt > 0 && player.OtherBankIntersect)
                         {
-                            DrawModel(GetMatrixTranforms(ScreenManager.XModel), ScreenManager.XModel, Vector3.Zero, (player.Position + new Vector3(0, player.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
+                            DrawModel(GetMatrixTransforms(ScreenManager.XModel), ScreenManager.XModel, Vector3.Zero, (player.Position + new Vector3(0, player.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
                         }
                     }
                 }
@@ -1397,7 +1397,7 @@ namespace AvatarBanker
             }
         }
 
-        Matrix[] GetMatrixTranforms(Model model)
+        Matrix[] GetMatrixTransforms(Model model)
         {
             Matrix[] transforms = new Matrix[model.Bones.Count];
             model.CopyAbsoluteBoneTransformsTo(transforms);
@@ -1430,9 +1430,9 @@ namespace AvatarBanker
                     }
 
                     DrawModel(transforms, player.BankModel, rot, player.BankPosition / player.BankScale, player.BankScale);
-                    DrawModel(GetMatrixTranforms(ScreenManager.BowlerHat), ScreenManager.BowlerHat, new Vector3(0, MathHelper.ToRadians(90f), 0), player.BankPosition / player.BankScale + (hatOffSet / COINSCALE), COINSCALE);
+                    DrawModel(GetMatrixTransforms(ScreenManager.BowlerHat), ScreenManager.BowlerHat, new Vector3(0, MathHelper.ToRadians(90f), 0), player.BankPosition / player.BankScale + (hatOffSet / COINSCALE), COINSCALE);
 
-                    DrawFlagPoles(player.BankPosition, player.FlagIndex, GetMatrixTranforms(ScreenManager.FlagPole.Model));
+                    DrawFlagPoles(player.BankPosition, player.FlagIndex, GetMatrixTransforms(ScreenManager.FlagPole.Model));
 
                     bankPosition++;
                 }
@@ -1459,9 +1459,9 @@ namespace AvatarBanker
                 }
 
                 DrawModel(transforms, aiPlayer.BankModel, rot, aiPlayer.BankPosition / aiPlayer.BankScale, aiPlayer.BankScale);
-                DrawModel(GetMatrixTranforms(ScreenManager.BowlerHat), ScreenManager.BowlerHat, new Vector3(0, MathHelper.ToRadians(90f), 0), aiPlayer.BankPosition / aiPlayer.BankScale + (hatOffSet / COINSCALE), COINSCALE);
+                DrawModel(GetMatrixTransforms(ScreenManager.BowlerHat), ScreenManager.BowlerHat, new Vector3(0, MathHelper.ToRadians(90f), 0), aiPlayer.BankPosition / aiPlayer.BankScale + (hatOffSet / COINSCALE), COINSCALE);
 
-                DrawFlagPoles(aiPlayer.BankPosition, aiPlayer.FlagIndex, GetMatrixTranforms(ScreenManager.FlagPole.Model));
+                DrawFlagPoles(aiPlayer.BankPosition, aiPlayer.FlagIndex, GetMatrixTransforms(ScreenManager.FlagPole.Model));
 
                 bankPosition++;
             }
@@ -1822,17 +1822,17 @@ namespace AvatarBanker
                         if (aiPlayer.TimeInBailOutZone >= 0.75f)
                         {
                             int showNumber = (5 - (int)aiPlayer.TimeInBailOutZone);
-                            DrawModel(GetMatrixTranforms(ScreenManager.Numbers[showNumber - 1]), ScreenManager.Numbers[showNumber - 1], Vector3.Zero, (aiPlayer.Position + new Vector3(0f, aiPlayer.Description.Height * 1.35f, 0f)) / 0.1f, 0.1f);
+                            DrawModel(GetMatrixTransforms(ScreenManager.Numbers[showNumber - 1]), ScreenManager.Numbers[showNumber - 1], Vector3.Zero, (aiPlayer.Position + new Vector3(0f, aiPlayer.Description.Height * 1.35f, 0f)) / 0.1f, 0.1f);
                         }
                     }
                 }
                 else if (aiPlayer.IsTickShowing)
                 {
-                    DrawModel(GetMatrixTranforms(ScreenManager.Tick), ScreenManager.Tick, Vector3.Zero, (aiPlayer.Position + new Vector3(0, aiPlayer.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
+                    DrawModel(GetMatrixTransforms(ScreenManager.Tick), ScreenManager.Tick, Vector3.Zero, (aiPlayer.Position + new Vector3(0, aiPlayer.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
                 }
                 else if (aiPlayer.IsCrossShowing)
                 {
-                    DrawModel(GetMatrixTranforms(ScreenManager.Cross), ScreenManager.Cross, Vector3.Zero, (aiPlayer.Position + new Vector3(0, aiPlayer.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
+                    DrawModel(GetMatrixTransforms(ScreenManager.Cross), ScreenManager.Cross, Vector3.Zero, (aiPlayer.Position + new Vector3(0, aiPlayer.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
                 }
                 else
                 {

@@ -350,8 +350,8 @@ namespace AvatarBanker
                 ButtonHelper.Draw(ScreenManager.SmallA, Resources.PressToJoin, spriteBatch, ButtonHelper.TextAlignment.Middle, ButtonHelper.TextPosition.Right, pos, font, Color.Green, 0.5f);
             }
 
-            buttonVector = new Vector2(ScreenManager.OrigTileSafeArea.X + ScreenManager.OrigTileSafeArea.Width -
-                (ScreenManager.SmallA.Width + ScreenManager.Font.MeasureString(Resources.Accept).X + 25), ScreenManager.OrigTileSafeArea.Y + ScreenManager.OrigTileSafeArea.Height - ScreenManager.SmallA.Height - ScreenManager.SmallB.Height - 25);
+            buttonVector = new Vector2(ScreenManager.OrigTitleSafeArea.X + ScreenManager.OrigTitleSafeArea.Width -
+                (ScreenManager.SmallA.Width + ScreenManager.Font.MeasureString(Resources.Accept).X + 25), ScreenManager.OrigTitleSafeArea.Y + ScreenManager.OrigTitleSafeArea.Height - ScreenManager.SmallA.Height - ScreenManager.SmallB.Height - 25);
             buttonVector.Y += ScreenManager.SmallB.Height;
             ButtonHelper.Draw(ScreenManager.SmallB, Resources.Back, spriteBatch, ButtonHelper.TextAlignment.Middle, ButtonHelper.TextPosition.Right, buttonVector, ScreenManager.Font, Color.White);
 

@@ -529,7 +529,7 @@ namespace AvatarBanker
                         theDude.Draw(gameTime, true);
                         if(theDude.IsTickShowing)
                         {
-                            DrawModel(GetMatrixTranforms(ScreenManager.Tick), ScreenManager.Tick, Vector3.Zero, (theDude.Position + new Vector3(0, theDude.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
+                            DrawModel(GetMatrixTransforms(ScreenManager.Tick), ScreenManager.Tick, Vector3.Zero, (theDude.Position + new Vector3(0, theDude.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
                         }
                         else
                         {
@@ -550,7 +550,7 @@ namespace AvatarBanker
                                     break;
                             }
 
-                           DrawModel(GetMatrixTranforms(theModel), theModel, Vector3.Zero, (theDude.Position + new Vector3(0, theDude.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
+                           DrawModel(GetMatrixTransforms(theModel), theModel, Vector3.Zero, (theDude.Position + new Vector3(0, theDude.Description.Height * 1.35f, 0)) / 0.05f, 0.05f);
                         }
 
                         
@@ -783,7 +783,7 @@ namespace AvatarBanker
             return null;
         }
 
-        Matrix[] GetMatrixTranforms(Model model)
+        Matrix[] GetMatrixTransforms(Model model)
         {
             Matrix[] transforms = new Matrix[model.Bones.Count];
             model.CopyAbsoluteBoneTransformsTo(transforms);

@@ -128,8 +128,8 @@ namespace AvatarBanker
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             spriteBatch.DrawString(gameFont, scoringText, new Vector2(ScreenManager.ViewPort.TitleSafeArea.X, ScreenManager.ViewPort.TitleSafeArea.Y), Color.Yellow);
-            buttonVector = new Vector2(ScreenManager.OrigTileSafeArea.X + ScreenManager.OrigTileSafeArea.Width - (ScreenManager.SmallA.Width +
-                        ScreenManager.Font.MeasureString(Resources.Continue).X + 25), ScreenManager.OrigTileSafeArea.Y + ScreenManager.OrigTileSafeArea.Height -
+            buttonVector = new Vector2(ScreenManager.OrigTitleSafeArea.X + ScreenManager.OrigTitleSafeArea.Width - (ScreenManager.SmallA.Width +
+                        ScreenManager.Font.MeasureString(Resources.Continue).X + 25), ScreenManager.OrigTitleSafeArea.Y + ScreenManager.OrigTitleSafeArea.Height -
                         ScreenManager.SmallA.Height - ScreenManager.SmallB.Height - 25);
 
             ButtonHelper.Draw(ScreenManager.SmallA, Resources.Continue, spriteBatch, ButtonHelper.TextAlignment.Middle,

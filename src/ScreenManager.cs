@@ -133,7 +133,7 @@ namespace AvatarBanker
         private Viewport origViewport;
         private Viewport newViewport;
         private Rectangle origViewportRect;
-        private Rectangle origTileSafeArea;
+        private Rectangle origTitleSafeArea;
         
         private Settings gameSettings = new Settings();
         public Settings GameSettings { get { return gameSettings; } set { gameSettings = value; } }
@@ -290,7 +290,7 @@ namespace AvatarBanker
         }
 
         public Rectangle OrigViewportRect { get { return origViewportRect; } set { origViewportRect = value; } }
-        public Rectangle OrigTileSafeArea { get { return origTileSafeArea; } set { origTileSafeArea = value; } }
+        public Rectangle OrigTitleSafeArea { get { return origTitleSafeArea; } set { origTitleSafeArea = value; } }
         public Texture2D SmallA { get { return smallA; } }
         public Texture2D SmallB { get { return smallB; } }
         public Texture2D SmallX { get { return smallX; } }
@@ -393,7 +393,7 @@ namespace AvatarBanker
             CustomAnimationData[0] = content.Load<CustomAvatarAnimationData>("Assets\\avataranimations\\Faint");
 
             origViewport = this.graphics.GraphicsDevice.Viewport;
-            origTileSafeArea = this.graphics.GraphicsDevice.Viewport.TitleSafeArea;
+            origTitleSafeArea = this.graphics.GraphicsDevice.Viewport.TitleSafeArea;
             origViewportRect = new Rectangle((int)origViewport.X, (int)origViewport.Y, origViewport.Width, origViewport.Height);
 
             AddCrowdDudes();
@@ -747,15 +747,15 @@ namespace AvatarBanker
 
         private void GetTransforms()
         {
-            RobotTransforms = GetMatrixTranforms(this.Robot.Model);
-            StraightRoadTransforms = GetMatrixTranforms(this.StraightRoad.Model);
-            RoadBlockTransforms = GetMatrixTranforms(this.RoadBlockPanel.Model);
-            PavementTransforms = GetMatrixTranforms(this.Pavement.Model);
-            Building1Transforms = GetMatrixTranforms(this.Building1.Model);
-            Building2Transforms = GetMatrixTranforms(this.Building2.Model);
-            Building3Transforms = GetMatrixTranforms(this.Building3.Model);
-            WadTransforms = GetMatrixTranforms(this.Wad.Model);
-            RedWadTransforms = GetMatrixTranforms(this.RedWad.Model);
+            RobotTransforms = GetMatrixTransforms(this.Robot.Model);
+            StraightRoadTransforms = GetMatrixTransforms(this.StraightRoad.Model);
+            RoadBlockTransforms = GetMatrixTransforms(this.RoadBlockPanel.Model);
+            PavementTransforms = GetMatrixTransforms(this.Pavement.Model);
+            Building1Transforms = GetMatrixTransforms(this.Building1.Model);
+            Building2Transforms = GetMatrixTransforms(this.Building2.Model);
+            Building3Transforms = GetMatrixTransforms(this.Building3.Model);
+            WadTransforms = GetMatrixTransforms(this.Wad.Model);
+            RedWadTransforms = GetMatrixTransforms(this.RedWad.Model);
         }
         
         private void LoadBuildings()
@@ -952,7 +952,7 @@ namespace AvatarBanker
             }
         }
 
-        private Matrix[] GetMatrixTranforms(Model model)
+        private Matrix[] GetMatrixTransforms(Model model)
         {
             Matrix[] transforms = new Matrix[model.Bones.Count];
             model.CopyAbsoluteBoneTransformsTo(transforms);

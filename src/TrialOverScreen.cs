@@ -38,7 +38,7 @@ namespace AvatarBanker
         {
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
             SpriteFont font = ScreenManager.Font;
-            Rectangle safeArea = ScreenManager.OrigTileSafeArea;
+            Rectangle safeArea = ScreenManager.OrigTitleSafeArea;
 
             string message = TextHelper.WrapText(string.Format(Resources.ErrorTrialMode, Resources.GameName), 40);
             Vector2 textPosition = new Vector2(safeArea.Center.X, safeArea.Center.Y) - font.MeasureString(message) / 2;

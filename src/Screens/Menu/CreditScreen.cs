@@ -150,7 +150,7 @@ namespace AvatarBanker
             SpriteBatch batch = this.ScreenManager.SpriteBatch;
             Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
             // Screen rect
-            Rectangle screenRectange = new Rectangle(0, 0, viewport.Width, viewport.Height);
+            Rectangle screenRectangle = new Rectangle(0, 0, viewport.Width, viewport.Height);
 
             // Animate alpha in
             byte fade = TransitionAlpha;
@@ -163,8 +163,8 @@ namespace AvatarBanker
 
             creditBlock.Draw(gameTime, batch);
 
-            buttonVector = new Vector2(ScreenManager.OrigTileSafeArea.X + ScreenManager.OrigTileSafeArea.Width - (ScreenManager.SmallA.Width + ScreenManager.Font.MeasureString(Resources.Accept).X + 25),
-                ScreenManager.OrigTileSafeArea.Y + ScreenManager.OrigTileSafeArea.Height - (ScreenManager.SmallA.Height) - (ScreenManager.SmallB.Height) - 25);
+            buttonVector = new Vector2(ScreenManager.OrigTitleSafeArea.X + ScreenManager.OrigTitleSafeArea.Width - (ScreenManager.SmallA.Width + ScreenManager.Font.MeasureString(Resources.Accept).X + 25),
+                ScreenManager.OrigTitleSafeArea.Y + ScreenManager.OrigTitleSafeArea.Height - (ScreenManager.SmallA.Height) - (ScreenManager.SmallB.Height) - 25);
 
             buttonVector.Y += ScreenManager.SmallB.Height;
 

@@ -135,7 +135,7 @@ namespace AvatarBanker
             SpriteBatch batch = this.ScreenManager.SpriteBatch;
             Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
             // Screen rect
-            Rectangle screenRectange = new Rectangle(0, 0, viewport.Width, viewport.Height);
+            Rectangle screenRectangle = new Rectangle(0, 0, viewport.Width, viewport.Height);
 
             // Shade alpha
             byte fade = TransitionAlpha;
@@ -147,8 +147,8 @@ namespace AvatarBanker
                 ScreenManager.ViewPort.TitleSafeArea.X + 225, ScreenManager.ViewPort.TitleSafeArea.Y + 250), Color.Black);
 
             // Draw button instructions
-            buttonVector = new Vector2(ScreenManager.OrigTileSafeArea.X + ScreenManager.OrigTileSafeArea.Width - (ScreenManager.SmallA.Width + ScreenManager.Font.MeasureString(Resources.Continue).X + 25),
-              ScreenManager.OrigTileSafeArea.Y + ScreenManager.OrigTileSafeArea.Height - (ScreenManager.SmallA.Height) - (ScreenManager.SmallB.Height) - 25);
+            buttonVector = new Vector2(ScreenManager.OrigTitleSafeArea.X + ScreenManager.OrigTitleSafeArea.Width - (ScreenManager.SmallA.Width + ScreenManager.Font.MeasureString(Resources.Continue).X + 25),
+              ScreenManager.OrigTitleSafeArea.Y + ScreenManager.OrigTitleSafeArea.Height - (ScreenManager.SmallA.Height) - (ScreenManager.SmallB.Height) - 25);
 
             ButtonHelper.Draw(ScreenManager.SmallA, Resources.Continue, batch, ButtonHelper.TextAlignment.Middle, ButtonHelper.TextPosition.Right,
                buttonVector, ScreenManager.Font, Color.White);
