@@ -757,7 +757,7 @@ namespace AvatarBanker
                                 }
                             }
 
-                            if (aiPlayers[i].BailOutAttempts < 2 && aiPlayers[i].JunkBonds > 1250)
+                            if (aiPlayers[i].BailOutAttempts < 2 && aiPlayers[i].JunkBonds > ScreenManager.MINJUNKBONDS)
                             {
                                 if (aiPlayers[i].TimeTillNextBailOut >= 10f)
                                 {
@@ -888,7 +888,7 @@ namespace AvatarBanker
                                                 player.TimeInBailOutZone = 0;
                                                 ScreenManager.SoundBank.PlayCue("bailout blocked");
                                                 player.IsCrossShowing = true;
-                                                player.DisplayStatusTimer = 3f;
+                                                player.DisplayStatusTimer = ScreenManager.DISPLAYSTATUSFOR;
                                             }
                                         }
                                         signingr.Tag = player;
@@ -906,18 +906,18 @@ namespace AvatarBanker
                                             aidude.CurrentAction = AIActions.Collect;
                                             ScreenManager.SoundBank.PlayCue("bailout blocked");
                                             aidude.IsCrossShowing = true;
-                                            aidude.DisplayStatusTimer = 3f;
+                                            aidude.DisplayStatusTimer = ScreenManager.DISPLAYSTATUSFOR;
                                         }
                                     }
                                 }
 
                                 aiPlayers[i].TimeInBailOutZone += (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-                                if (aiPlayers[i].TimeInBailOutZone >= 5f)
+                                if (aiPlayers[i].TimeInBailOutZone >= ScreenManager.REQUIREDTIMEINBAILOUTZONE)
                                 {
                                     ScreenManager.SoundBank.PlayCue("bail out");
                                     aiPlayers[i].IsTickShowing = true;
-                                    aiPlayers[i].DisplayStatusTimer = 3f;
+                                    aiPlayers[i].DisplayStatusTimer = ScreenManager.DISPLAYSTATUSFOR;
                                     aiPlayers[i].TimeInBailOutZone = 0;
                                     aiPlayers[i].JunkBonds = 0;
                                     aiPlayers[i].CurrentAction = AIActions.Collect;
@@ -1877,13 +1877,11 @@ namespace AvatarBanker
 
         bool IsTakingPart(string tag)
         {
-            bool ret;
             foreach (string gamertag in gamerTags)
             {
                 if (tag == gamertag)
                 {
-                    ret = true;
-                    return ret;
+                    return true;
                 }
             }
             return false;

@@ -182,7 +182,7 @@ namespace AvatarBanker
             if (input == null)
                 throw new ArgumentNullException("input");
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < InputState.MAXINPUTS; i++)
             {
                 HandlePlayerInput(input, (PlayerIndex)i);
             }

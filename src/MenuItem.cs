@@ -103,7 +103,7 @@ namespace AvatarBanker
 
             if (selected)
             {
-                shadedAreaRect = new Rectangle((int)startPosition.X - 5, (int)400,
+                shadedAreaRect = new Rectangle((int)startPosition.X - 5, 400,
                     ((int)font.MeasureString(longestLineValue).X / 2) + 5,
                     (int)(font.MeasureString(longestLineValue).Y * numberOfLines / 2f));
 

@@ -473,7 +473,7 @@ namespace AvatarBanker
                 triggers = input.CurrentGamePadStates[(int)playerIndex].Triggers;
                 leftThumbStick = triggers.Left - input.CurrentGamePadStates[(int)playerIndex].Triggers.Right;
                 currentCamera.Position.Y += leftThumbStick * 0.5f;
-                currentCamera.Position.Y = MathHelper.Clamp(currentCamera.Position.Y, 5f, 30f);
+                currentCamera.Position.Y = MathHelper.Clamp(currentCamera.Position.Y, ScreenManager.MINZOOM, ScreenManager.MAXZOOM);
                 ScreenManager.View = Matrix.CreateLookAt(currentCamera.Position, currentCamera.Target, currentCamera.Up);
             }
             return true;

@@ -394,7 +394,7 @@ namespace AvatarBanker
 
             origViewport = this.graphics.GraphicsDevice.Viewport;
             origTitleSafeArea = this.graphics.GraphicsDevice.Viewport.TitleSafeArea;
-            origViewportRect = new Rectangle((int)origViewport.X, (int)origViewport.Y, origViewport.Width, origViewport.Height);
+            origViewportRect = new Rectangle(origViewport.X, origViewport.Y, origViewport.Width, origViewport.Height);
 
             AddCrowdDudes();
             
@@ -770,7 +770,7 @@ namespace AvatarBanker
             Building1.Model = content.Load<Model>("Assets\\3DModels\\buildings\\B116");
             Building1.Position = new Vector3(-7.6170273f, -1.0f, -88.56334f);
             Building1.Rotation.Y = 0;
-            Building1.Scale = NUMBERSIZE;
+            Building1.Scale = 0.1f;
             Building1Positions.Add(new Vector3(43.395763f, -1f, -91.60872f));
             Building1Positions.Add(new Vector3(43.317062f, -1f, -70.14977f));
 

@@ -269,7 +269,7 @@ namespace AvatarBanker
                             }
                             else
                             {
-                                if ((int)guy.CurrentType <= 5)
+                                if (guy.CurrentType <= AnimationType.Run)
                                 {
                                     if (GetPosition(guy.GamerTag) > 0)
                                     {
@@ -431,7 +431,7 @@ namespace AvatarBanker
                     }
                     else
                     {
-                        if ((int)aiPlayers[i].CurrentType <= 5)
+                        if (aiPlayers[i].CurrentType <= AnimationType.Run)
                         {
                             if (GetPosition(aiPlayers[i].GamerTag) > 0)
                             {
@@ -500,7 +500,7 @@ namespace AvatarBanker
             PlayerIndex playerIndex;
 
             // bye bye screen
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < InputState.MAXINPUTS; i++)
             {
                 if (input.IsNewButtonPress(Buttons.A, (PlayerIndex)i, out playerIndex))
                 {
