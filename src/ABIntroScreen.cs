@@ -116,7 +116,7 @@ namespace AvatarBanker
         {
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
             Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
-            Rectangle titleSafeArea = new Rectangle(0, 0, viewport.Width, viewport.Height);
+            Rectangle fullscreen = new Rectangle(0, 0, viewport.Width, viewport.Height);
 
             byte fade = TransitionAlpha;
 

@@ -416,11 +416,11 @@ namespace AvatarBanker
 
                     playerScores = new List<PlayerScore>();
 
-                    foreach (SignedInGamer signingr in Gamer.SignedInGamers)
+                    foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
                     {
-                        if (IsTakingPart(signingr.Gamertag))
+                        if (IsTakingPart(signedInGamer.Gamertag))
                         {
-                            AvatarDude player = signingr.Tag as AvatarDude;
+                            AvatarDude player = signedInGamer.Tag as AvatarDude;
 
                             player.Update(gameTime, currentCamera, aspectRatio, true);
 
@@ -454,7 +454,7 @@ namespace AvatarBanker
 
                             CheckCollisions(ref player, gameTime);
 
-                            signingr.Tag = player;
+                            signedInGamer.Tag = player;
 
                             currentPlayer++;
                         }
@@ -808,11 +808,11 @@ namespace AvatarBanker
                                 }
 
                                 int bankpos = 0;
-                                foreach (SignedInGamer signingr in Gamer.SignedInGamers)
+                                foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
                                 {
-                                    if (IsTakingPart(signingr.Gamertag))
+                                    if (IsTakingPart(signedInGamer.Gamertag))
                                     {
-                                        AvatarDude player = signingr.Tag as AvatarDude;
+                                        AvatarDude player = signedInGamer.Tag as AvatarDude;
                                         if (bankpos == bankDumpedAt)
                                         {
                                             if (aiPlayers[i].amountToDump <= 0)
@@ -875,11 +875,11 @@ namespace AvatarBanker
                             {
                                 destination = aiPlayers[i].Position;
 
-                                foreach (SignedInGamer signingr in Gamer.SignedInGamers)
+                                foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
                                 {
-                                    if (IsTakingPart(signingr.Gamertag))
+                                    if (IsTakingPart(signedInGamer.Gamertag))
                                     {
-                                        AvatarDude player = signingr.Tag as AvatarDude;
+                                        AvatarDude player = signedInGamer.Tag as AvatarDude;
                                         BoundingSphere pSphere = player.PlayerSphere;
                                         if (pSphere.Intersects(centralBankBox))
                                         {
@@ -891,7 +891,7 @@ namespace AvatarBanker
                                                 player.DisplayStatusTimer = ScreenManager.DISPLAYSTATUSFOR;
                                             }
                                         }
-                                        signingr.Tag = player;
+                                        signedInGamer.Tag = player;
                                     }
                                 }
 
@@ -971,13 +971,13 @@ namespace AvatarBanker
             {
                 if (postSniperPause <= 0f)
                 {
-                    foreach (SignedInGamer signingr in Gamer.SignedInGamers)
+                    foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
                     {
-                        if (IsTakingPart(signingr.Gamertag))
+                        if (IsTakingPart(signedInGamer.Gamertag))
                         {
-                            if ((!ScreenManager.TheFart.IsActive) || (ScreenManager.TheFart.IsActive && fartCollector == signingr.Gamertag))
+                            if ((!ScreenManager.TheFart.IsActive) || (ScreenManager.TheFart.IsActive && fartCollector == signedInGamer.Gamertag))
                             {
-                                HandlePlayerInput(input, signingr.PlayerIndex, signingr, gameTime);
+                                HandlePlayerInput(input, signedInGamer.PlayerIndex, signedInGamer, gameTime);
                             }
                         }
                     }
@@ -1050,11 +1050,11 @@ namespace AvatarBanker
 
                         if (input.IsNewButtonPress(Buttons.X, playerIndex, out player))
                         {
-                            foreach (SignedInGamer signingr in Gamer.SignedInGamers)
+                            foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
                             {
-                                if (IsTakingPart(signingr.Gamertag))
+                                if (IsTakingPart(signedInGamer.Gamertag))
                                 {
-                                    AvatarDude player2 = signingr.Tag as AvatarDude;
+                                    AvatarDude player2 = signedInGamer.Tag as AvatarDude;
                                     if (player2.GamerTag != player1.GamerTag)
                                     {
                                         BoundingSphere playerBS = player1.PlayerSphere;
@@ -1091,11 +1091,11 @@ namespace AvatarBanker
                             {
                                 if (player1.CentralBankIntersect)
                                 {
-                                    foreach (SignedInGamer signingr in Gamer.SignedInGamers)
+                                    foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
                                     {
-                                        if (IsTakingPart(signingr.Gamertag))
+                                        if (IsTakingPart(signedInGamer.Gamertag))
                                         {
-                                            AvatarDude player2 = signingr.Tag as AvatarDude;
+                                            AvatarDude player2 = signedInGamer.Tag as AvatarDude;
                                             if (player2.GamerTag != player1.GamerTag)
                                             {
                                                 BoundingSphere p2Sphere = player2.PlayerSphere;
@@ -1107,7 +1107,7 @@ namespace AvatarBanker
                                                     player2.DisplayStatusTimer = ScreenManager.DISPLAYSTATUSFOR;
                                                 }
                                             }
-                                            signingr.Tag = player2;
+                                            signedInGamer.Tag = player2;
                                         }
                                     }
 
@@ -1188,18 +1188,18 @@ namespace AvatarBanker
                 {
                     spriteBatch.Draw(ScreenManager.LimboBg, ScreenManager.ViewPortRect, Color.White);
                     int timeInLimbo = (int)(15f - ScreenManager.TheSkull.TimeActive);
-                    Viewport viewPort3 = ScreenManager.GraphicsDevice.Viewport;
-                    Vector2 measurement2 = new Vector2((viewPort3.TitleSafeArea.X + ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Width / 2) - (calibri28.MeasureString(timeInLimbo.ToString()).X / 2), ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Y);
-                    spriteBatch.DrawString(calibri28, timeInLimbo.ToString(), measurement2, Color.YellowGreen);
+                    Viewport viewPort = ScreenManager.GraphicsDevice.Viewport;
+                    Vector2 measurement = new Vector2((viewPort.TitleSafeArea.X + ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Width / 2) - (calibri28.MeasureString(timeInLimbo.ToString()).X / 2), ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Y);
+                    spriteBatch.DrawString(calibri28, timeInLimbo.ToString(), measurement, Color.YellowGreen);
                 }
                 spriteBatch.End();
             }
 
-            foreach (SignedInGamer signingr in Gamer.SignedInGamers)
+            foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
             {
-                if (IsTakingPart(signingr.Gamertag))
+                if (IsTakingPart(signedInGamer.Gamertag))
                 {
-                    AvatarDude player = signingr.Tag as AvatarDude;
+                    AvatarDude player = signedInGamer.Tag as AvatarDude;
 
                     player.Draw(gameTime, true);
 
@@ -1326,11 +1326,11 @@ namespace AvatarBanker
                     switch (playerScores[i].PlayerType)
                     {
                         case PlayerScore.PlayerTypes.Player:
-                            foreach (SignedInGamer signingr in Gamer.SignedInGamers)
+                            foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
                             {
-                                if (IsTakingPart(signingr.Gamertag) && signingr.Gamertag == playerScores[i].Player)
+                                if (IsTakingPart(signedInGamer.Gamertag) && signedInGamer.Gamertag == playerScores[i].Player)
                                 {
-                                    AvatarDude player = signingr.Tag as AvatarDude;
+                                    AvatarDude player = signedInGamer.Tag as AvatarDude;
                                     if (player.ScoreCard != null)
                                     {
                                         spriteBatch.Draw(player.ScoreCard, scorePositions[i], Color.White);
@@ -1357,8 +1357,8 @@ namespace AvatarBanker
 
                 int gameTimeAsInt = (int)gameTimeLeft;
 
-                Viewport viewPort2 = ScreenManager.GraphicsDevice.Viewport;
-                Vector2 measurement = new Vector2((viewPort2.TitleSafeArea.X + ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Width / 2) - (calibri28.MeasureString(gameTimeAsInt.ToString()).X / 2), ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Y);
+                Viewport viewPort = ScreenManager.GraphicsDevice.Viewport;
+                Vector2 measurement = new Vector2((viewPort.TitleSafeArea.X + ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Width / 2) - (calibri28.MeasureString(gameTimeAsInt.ToString()).X / 2), ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Y);
 
                 spriteBatch.DrawString(calibri28, gameTimeAsInt.ToString(), measurement, Color.YellowGreen);
 
@@ -1407,11 +1407,11 @@ namespace AvatarBanker
         void DrawBanks()
         {
             int bankPosition = 1;
-            foreach (SignedInGamer signingr in Gamer.SignedInGamers)
+            foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
             {
-                if (IsTakingPart(signingr.Gamertag))
+                if (IsTakingPart(signedInGamer.Gamertag))
                 {
-                    AvatarDude player = signingr.Tag as AvatarDude;
+                    AvatarDude player = signedInGamer.Tag as AvatarDude;
                     Matrix[] transforms = new Matrix[player.BankModel.Bones.Count];
                     player.BankModel.CopyAbsoluteBoneTransformsTo(transforms);
                     
@@ -2104,11 +2104,11 @@ namespace AvatarBanker
                 player.CentralBankIntersect = false;
             }
 
-            foreach (SignedInGamer signingr in Gamer.SignedInGamers)
+            foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
             {
-                if (IsTakingPart(signingr.Gamertag))
+                if (IsTakingPart(signedInGamer.Gamertag))
                 {
-                    AvatarDude player2 = signingr.Tag as AvatarDude;
+                    AvatarDude player2 = signedInGamer.Tag as AvatarDude;
                     if (player2.GamerTag != player.GamerTag)
                     {
                         BoundingSphere fullBankBS = player.PlayerSphere;

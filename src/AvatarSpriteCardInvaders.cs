@@ -281,10 +281,10 @@ namespace AvatarBanker
             {
                 if (CurrentFrame != null)
                 {
-                    int tempY = -19;
+                    int xOffset = -19;
                     if (Effects == SpriteEffects.FlipHorizontally)
-                        tempY = -8;
-                    return new Rectangle((int)Position.X + CurrentFrame.Width / 2 + tempY, (int)Position.Y + CurrentFrame.Height / 2 - 35, 29, 20);
+                        xOffset = -8;
+                    return new Rectangle((int)Position.X + CurrentFrame.Width / 2 + xOffset, (int)Position.Y + CurrentFrame.Height / 2 - 35, 29, 20);
                 }
                 else return new Rectangle(0, 0, 0, 0);
             }

@@ -884,16 +884,16 @@ namespace AvatarBanker
                         {
                             if (enemyGrid.Participants[r, c].Alive)
                             {
-                                int AVATARWIDTH = AvatarCards[
+                                int avatarWidth = AvatarCards[
                                     enemyGrid.Participants[r, c].CardIndex].CurrentFrame.Width;
-                                int AVATARHEIGHT = AvatarCards[
+                                int avatarHeight = AvatarCards[
                                     enemyGrid.Participants[r, c].CardIndex].CurrentFrame.Height;
 
                                 //build a bounding box for the bankers 'face'
                                 Rectangle banker = new Rectangle(
-                                    (int)enemyGrid.Participants[r, c].Position.X + AVATARWIDTH / 3,
-                                    (int)enemyGrid.Participants[r, c].Position.Y + AVATARHEIGHT / 4,
-                                    AVATARWIDTH / 3, (int)(AVATARHEIGHT * 0.75f));
+                                    (int)enemyGrid.Participants[r, c].Position.X + avatarWidth / 3,
+                                    (int)enemyGrid.Participants[r, c].Position.Y + avatarHeight / 4,
+                                    avatarWidth / 3, (int)(avatarHeight * 0.75f));
 
                                 // if the player's bullets bb intersects the banker's bb then
                                 //its a hit

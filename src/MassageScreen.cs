@@ -378,9 +378,9 @@ namespace AvatarBanker
                 }
                 else
                 {
-                    AvatarDude player1Dude = gamer.Tag as AvatarDude;
+                    AvatarDude theDude = gamer.Tag as AvatarDude;
 
-                    if (player1Dude == null)
+                    if (theDude == null)
                     {
                         return false;
                     }
@@ -471,8 +471,8 @@ namespace AvatarBanker
 
         void ReadPlayerInputs(AvatarDude player, PlayerIndex playerIndex)
         {
-            GamePadState gamepad1 = GamePad.GetState(playerIndex);
-            KeyboardState keyboard1 = Keyboard.GetState(playerIndex);
+            GamePadState gamePadState = GamePad.GetState(playerIndex);
+            KeyboardState keyboardState = Keyboard.GetState(playerIndex);
         }
 
         public override void Draw(GameTime gameTime)

@@ -74,11 +74,11 @@ namespace AvatarBanker
                 DroppingCoin tempCoin = new DroppingCoin();
 
                 tempCoin.RotateSpeed = random.Next(1, 5);
-                int tempNum = random.Next(-2, 3);
+                int side = random.Next(-2, 3);
                 tempCoin.Position = new Vector3(
-                    ((float)random.NextDouble() * tempNum),
+                    ((float)random.NextDouble() * side),
                    random.Next(4, 10),
-                    ((float)random.NextDouble() * tempNum));
+                    ((float)random.NextDouble() * side));
                 droppingCoins.Add(tempCoin);
             }
 
@@ -125,11 +125,11 @@ namespace AvatarBanker
                 {
                     droppingCoins[i] = new DroppingCoin();
                     droppingCoins[i].RotateSpeed = random.Next(1, 5);
-                    int tempNum = random.Next(-2, 3);
+                    int side = random.Next(-2, 3);
                     droppingCoins[i].Position = new Vector3(
-                        ((float)random.NextDouble() * tempNum),
+                        ((float)random.NextDouble() * side),
                        random.Next(4, 10),
-                        ((float)random.NextDouble() * tempNum));
+                        ((float)random.NextDouble() * side));
                 }
                 droppingCoins[i].Rotation.Y += droppingCoins[i].RotateSpeed * (float)gameTime.ElapsedGameTime.TotalSeconds;
                 droppingCoins[i].Position.Y -= GRAVITY * (float)gameTime.ElapsedGameTime.TotalSeconds;

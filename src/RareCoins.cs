@@ -348,9 +348,9 @@ namespace AvatarBanker
         private string GetScoreKey(List<PlayerScore> scores)
         {
             string result = "";
-            foreach (PlayerScore scorePosition in scores)
+            foreach (PlayerScore score in scores)
             {
-                result += scorePosition.Player;
+                result += score.Player;
             }
             return result;
         }
@@ -468,11 +468,11 @@ namespace AvatarBanker
                 input.IsNewButtonPress(Buttons.DPadRight, playerIndex, out player);
 
                 //Zoom
-                float leftThumbStick;
+                float zoom;
                 GamePadTriggers triggers;
                 triggers = input.CurrentGamePadStates[(int)playerIndex].Triggers;
-                leftThumbStick = triggers.Left - input.CurrentGamePadStates[(int)playerIndex].Triggers.Right;
-                currentCamera.Position.Y += leftThumbStick * 0.5f;
+                zoom = triggers.Left - input.CurrentGamePadStates[(int)playerIndex].Triggers.Right;
+                currentCamera.Position.Y += zoom * 0.5f;
                 currentCamera.Position.Y = MathHelper.Clamp(currentCamera.Position.Y, ScreenManager.MINZOOM, ScreenManager.MAXZOOM);
                 ScreenManager.View = Matrix.CreateLookAt(currentCamera.Position, currentCamera.Target, currentCamera.Up);
             }

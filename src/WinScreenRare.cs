@@ -831,15 +831,15 @@ namespace AvatarBanker
         }
         private Vector3 GetScorePosition(AvatarDude dude)
         {
-            float divvy = 0.06f;
-            Vector3 norm = dude.Position;
-            norm.Y += dude.Description.Height * dude.Scale;
-            norm.X *= dude.Scale / divvy;
-            norm.Y *= dude.Scale / divvy;
-            norm.Z *= dude.Scale / divvy;
-            norm.X -= (2 * (dude.Cash - dude.Debt - dude.JunkBonds).ToString().Length);
-            norm.Y += 5;
-            return norm;
+            float scale = 0.06f;
+            Vector3 scorePosition = dude.Position;
+            scorePosition.Y += dude.Description.Height * dude.Scale;
+            scorePosition.X *= dude.Scale / scale;
+            scorePosition.Y *= dude.Scale / scale;
+            scorePosition.Z *= dude.Scale / scale;
+            scorePosition.X -= (2 * (dude.Cash - dude.Debt - dude.JunkBonds).ToString().Length);
+            scorePosition.Y += 5;
+            return scorePosition;
         }
         private bool IsTakingPart(string tag)
         {
@@ -852,9 +852,9 @@ namespace AvatarBanker
             }
             return false;
         }
-        private Vector3 GetPedestal(int playerCount)
+        private Vector3 GetPedestal(int pedestal)
         {
-            switch (playerCount)
+            switch (pedestal)
             {
                 case 0:
                     return new Vector3(-6.598777f, 0, 0.13429052f);
